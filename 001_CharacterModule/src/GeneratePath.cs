@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GeneratePath : MonoBehaviour {
+
+	public List<Transform> pointList;
+	
+	void Update () {
+		// Holding the key repeats this every frame.
+		if (Input.GetKey(KeyCode.A))
+			PathPoints();
+	}
+	
+	private void PathPoints () {
+		SplineTrailRenderer spline = GetComponent<SplineTrailRenderer>();
+		
+		if (pointList.Count > 0) {
+			// Knots are appended to any already present.
+			foreach (Transform tempTransform in pointList) {
+				spline.spline.knots.Add(new Knot(tempTransform.position));
+			}
+		}
+		spline.spline.Parametrize();
+	}
+}
