@@ -1,4 +1,3 @@
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -9,7 +8,7 @@ public class NetworkRequestManager : MonoBehaviour {
     /// <summary>
     /// Base address used for requests to the game's own server.
     /// </summary>
-    internal static string SERVER_URL = "http://203.0.113.10:3055";
+    internal static string SERVER_URL = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://203.0.113.10:3055";
 
     public static NetworkRequestManager Instance
     {

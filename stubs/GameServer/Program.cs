@@ -1,6 +1,14 @@
 // Stand-in for the game's own HTTP server (see README).
-public static class Program {
-    public static int Main(string[] args) {
-        return 0;
+using System;
+using System.Threading;
+
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        int port = args.Length > 0 ? int.Parse(args[0]) : 3055;
+        using var server = GameServer.Server.Start(port);
+        Console.WriteLine("Game server stand-in listening on " + server.Url);
+        Thread.Sleep(Timeout.Infinite);
     }
 }
