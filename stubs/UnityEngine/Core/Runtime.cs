@@ -1,0 +1,125 @@
+// Stand-in for UnityEngine.Debug, Application, SystemInfo, Screen, PlayerPrefs, LayerMask and CrashReporting (see README).
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+	public static class Debug
+	{
+		static void Write(LogType type, string text)
+		{
+			string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "Warning: " : type == LogType.Exception ? "Exception: " : "Error: ";
+			Console.WriteLine(prefix + text);
+			Application.RaiseLog(text, type);
+		}
+		public static void Log(object message) { Write(LogType.Log, Convert.ToString(message)); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogWarning(object message) { Write(LogType.Warning, Convert.ToString(message)); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+		public static void LogError(object message) { Write(LogType.Error, Convert.ToString(message)); }
+		public static void LogError(object message, object context) { LogError(message); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
+		public static void LogException(Exception exception, Object context) { LogException(exception); }
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
+	}
+
+	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		public static event LogCallback logMessageReceived;
+		internal static void RaiseLog(string text, LogType type) { if (logMessageReceived != null) logMessageReceived(text, "", type); }
+
+		public static bool isPlaying { get { return true; } }
+		public static string version { get { return "1.0"; } }
+		public static string productName { get { return "Game"; } }
+		public static string bundleIdentifier { get { return "com.example.game"; } }
+		public static string cloudProjectId { get { return ""; } }
+		public static int targetFrameRate { get; set; } = -1;
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+		internal static string s_LastOpenedURL;
+		public static void OpenURL(string url) { s_LastOpenedURL = url; Debug.Log("OpenURL: " + url); }
+		public static void Quit() { EngineLoop.quitRequested = true; }
+	}
+
+	public static class SystemInfo
+	{
+		static string s_Id;
+		public static string deviceName { get { return Environment.MachineName; } }
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				if (s_Id == null)
+				{
+					byte[] h = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+					s_Id = Convert.ToHexString(h).ToLowerInvariant();
+				}
+				return s_Id;
+			}
+		}
+	}
+
+	public static class Screen
+	{
+		public static int width { get { return 1334; } }
+		public static int height { get { return 750; } }
+	}
+
+	public static class PlayerPrefs
+	{
+		static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
+		static T Get<T>(string key, T defaultValue) { object v; return s_Values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue; }
+		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
+		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
+		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
+		public static void SetInt(string key, int value) { s_Values[key] = value; }
+		public static void SetFloat(string key, float value) { s_Values[key] = value; }
+		public static void SetString(string key, string value) { s_Values[key] = value; }
+		public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
+		public static void DeleteKey(string key) { s_Values.Remove(key); }
+		public static void DeleteAll() { s_Values.Clear(); }
+		public static void Save() { }
+	}
+
+	public struct LayerMask
+	{
+		static readonly string[] s_Names = new string[32];
+		static LayerMask()
+		{
+			s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast"; s_Names[4] = "Water"; s_Names[5] = "UI";
+			s_Names[8] = "NGUI"; s_Names[9] = "Character"; s_Names[10] = "Obstacle"; s_Names[11] = "Ground"; s_Names[12] = "GroundDocks"; s_Names[13] = "Navigation";
+		}
+		int m_Mask;
+		public int value { get { return m_Mask; } set { m_Mask = value; } }
+		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
+		public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
+		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : ""; }
+		public static int GetMask(params string[] layerNames)
+		{
+			int mask = 0;
+			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
+			return mask;
+		}
+	}
+}
+
+namespace UnityEngine.CrashLog
+{
+	public static class CrashReporting
+	{
+		public static void Init(string cloudProjectId, string appVersion, string appName) { }
+	}
+}
