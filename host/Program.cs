@@ -1,6 +1,26 @@
-// The start: does the engine's part of booting the game (see README).
+// The start: does the engine's part of booting the game. It puts the first scene's objects (the
+// "Managers" and "GUI" views) into the scene and runs the frames; the game logs to the console.
+using System;
+using System.Globalization;
+using UnityEngine;
+
 public static class Program {
     public static int Main(string[] args) {
+        float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 60f;
+        Debug.Log("Game server: " + NetworkRequestManager.SERVER_URL);
+
+        UnityEngine.Object.Instantiate(Resources.Load("Managers"));
+        UnityEngine.Object.Instantiate(Resources.Load("GUI"));
+
+        EngineLoop.Run(seconds);
+        Debug.Log(string.Format(CultureInfo.InvariantCulture, "Stopped after {0:0.0} s of game time{1}",
+            Time.time, EngineLoop.quitRequested ? " (Application.Quit)" : ""));
+        TutorialUI tutorialUI = UnityEngine.Object.FindObjectOfType<TutorialUI>();
+        Debug.Log("Panel: " + GUIManager.CurrentPanel
+            + "; match started: " + (MatchManager.instance != null && MatchManager.instance.matchStarted)
+            + "; squads: " + Squad.allInstances.Count
+            + "; tutorial text: " + (tutorialUI != null && tutorialUI.MiddleTextBox.activeInHierarchy ? tutorialUI.MiddleLabel.text
+                : tutorialUI != null && tutorialUI.TopTextBox.activeInHierarchy ? tutorialUI.TopLabel.text : "(none)"));
         return 0;
     }
 }

@@ -70,7 +70,7 @@ public class BaseTutorial : ITutorial
     /// The first call in a step shows the text and marks the step as shown; later calls in that
     /// step wait for the dismiss button and then advance.
     /// </summary>
-    protected virtual SpeechResult ShowSpeechBubble (string text, TextBox textbox)
+    protected virtual SpeechResult ShowSpeechBubble (string text, TextBox textbox = TextBox.MIDDLE)
     {
         // Jumping back to an earlier step does not show its text again, since the shown step stays
         // higher.

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CharacterModule;
 using PlayerUnitsModule;
-using PlayerSpecsModule;
-using TMPro;
 
 public class BotAI : NGNetworkBehaviour
 {
@@ -239,7 +237,7 @@ public class BotAI : NGNetworkBehaviour
 	}
     #endregion
 
-	internal static void NextUnitToSpawn(ref CharacterManager.CharacterTypes type, ref int rank, ref int level)
+	internal static void NextUnitToSpawn(out CharacterManager.CharacterTypes type, out int rank, out int level)
 	{
         // The int overload of Random.Range excludes the max, so this fallback type is 1 to 9.
         type = (CharacterManager.CharacterTypes)Random.Range(1, 10);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Tactical;
 
 /// <summary>
 /// Thrown grenade that explodes whenever it is destroyed during a started match.

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
-using Cake;
 using CharacterModule;
 
 public class MatchManager : NGNetworkBehaviour

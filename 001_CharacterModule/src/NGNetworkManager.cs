@@ -494,6 +494,7 @@ public partial class NGNetworkManager : NetworkLobbyManager
 
     internal void SetupTutorialMatch()
     {
+        _matchType = MatchType.Tutorial;
         backDelegate = new BackButtonDelegate(StopHostClbk);
         GUIManager.instance.ChangeTo(GUIManager.Panel.Lobby);
 
@@ -520,6 +521,7 @@ public partial class NGNetworkManager : NetworkLobbyManager
         createMatchRequest.advertise = false;
         yield return null;
 
+        if(matchMaker == null)  StartMatchMaker();
         matchMaker.CreateMatch(createMatchRequest, OnMatchCreate);
 
         // OnMatchCreate sets the match id; the loop ends only after creation succeeds.
@@ -549,6 +551,7 @@ public partial class NGNetworkManager : NetworkLobbyManager
         createMatchRequest.advertise = false;
         yield return null;
 
+        if(matchMaker == null)  StartMatchMaker();
         matchMaker.CreateMatch(createMatchRequest, OnMatchCreate);
 
         while (_currentMatchID == 0)

@@ -101,7 +101,7 @@ public class PlayerRank : MonoBehaviour
     void Refresh()
     {
         // Get config.
-        PlayerRankConfig rankConfig = ConfigData.GetRankConfig();
+        RankConfig rankConfig = ConfigData.GetRankConfig();
         
         // Sanity check.
         if (!rankConfig.HasConfig())

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using CharacterModule;
 
 
@@ -532,4 +533,225 @@ public class Squad : NGNetworkBehaviour
             NGUITools.SetActive(movement.trail.gameObject, false);
         }
     }
+
+    static Squad()
+    {
+        NetworkBehaviour.RegisterCommandDelegate(typeof(Squad), kCmdCmdIndexChange, InvokeCmdCmdIndexChange);
+        NetworkBehaviour.RegisterCommandDelegate(typeof(Squad), kCmdCmdTeamChange, InvokeCmdCmdTeamChange);
+        NetworkCRC.RegisterBehaviour("Squad", 0);
+    }
+
+    protected static void InvokeCmdCmdIndexChange(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdIndexChange called on client.");
+            return;
+        }
+        ((Squad)obj).CmdIndexChange((int)reader.ReadPackedUInt32());
+    }
+
+    protected static void InvokeCmdCmdTeamChange(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Command CmdTeamChange called on client.");
+            return;
+        }
+        ((Squad)obj).CmdTeamChange((int)reader.ReadPackedUInt32());
+    }
+
+    public void CallCmdIndexChange(int value)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdIndexChange called on server.");
+            return;
+        }
+
+        if (isServer)
+        {
+            CmdIndexChange(value);
+            return;
+        }
+
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)kCmdCmdIndexChange);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)value);
+        SendCommandInternal(networkWriter, 0, "CmdIndexChange");
+    }
+
+    public void CallCmdTeamChange(int value)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("Command function CmdTeamChange called on server.");
+            return;
+        }
+
+        if (isServer)
+        {
+            CmdTeamChange(value);
+            return;
+        }
+
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)kCmdCmdTeamChange);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)value);
+        SendCommandInternal(networkWriter, 0, "CmdTeamChange");
+    }
+
+    public string NetworkplayerName
+    {
+        get
+        {
+            return playerName;
+        }
+        [param: In]
+        set
+        {
+            string finalValue = value;
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                OnNameChanged(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(finalValue, ref playerName, 1u);
+        }
+    }
+
+    public int NetworkplayerXP
+    {
+        get
+        {
+            return playerXP;
+        }
+        [param: In]
+        set
+        {
+            int finalValue = value;
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                OnXPChanged(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(finalValue, ref playerXP, 2u);
+        }
+    }
+
+    public int NetworkplayerIndex
+    {
+        get
+        {
+            return playerIndex;
+        }
+        [param: In]
+        set
+        {
+            int finalValue = value;
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                OnIndexChanged(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(finalValue, ref playerIndex, 4u);
+        }
+    }
+
+    public int Networkteam
+    {
+        get
+        {
+            return team;
+        }
+        [param: In]
+        set
+        {
+            int finalValue = value;
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                OnTeamChanged(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(finalValue, ref team, 8u);
+        }
+    }
+
+    public bool NetworkisAuthorSquad
+    {
+        get
+        {
+            return isAuthorSquad;
+        }
+        [param: In]
+        set
+        {
+            SetSyncVar(value, ref isAuthorSquad, 16u);
+        }
+    }
+
+    public bool NetworkisBot
+    {
+        get
+        {
+            return isBot;
+        }
+        [param: In]
+        set
+        {
+            SetSyncVar(value, ref isBot, 32u);
+        }
+    }
+
+    public CharacterManager.CharacterTypes NetworkType
+    {
+        get
+        {
+            return Type;
+        }
+        [param: In]
+        set
+        {
+            SetSyncVar(value, ref Type, 64u);
+        }
+    }
+
+    public int NetworkRank
+    {
+        get
+        {
+            return Rank;
+        }
+        [param: In]
+        set
+        {
+            SetSyncVar(value, ref Rank, 128u);
+        }
+    }
+
+    public int NetworkLevel
+    {
+        get
+        {
+            return Level;
+        }
+        [param: In]
+        set
+        {
+            SetSyncVar(value, ref Level, 256u);
+        }
+    }
+
+    static int kCmdCmdIndexChange = 1406476548;
+    static int kCmdCmdTeamChange = -1617964315;
 }

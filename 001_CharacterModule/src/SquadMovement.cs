@@ -398,4 +398,39 @@ public class SquadMovement : NGNetworkBehaviour {
         Vector3 scale = new Vector3(rx, ry, 1f);
         GUI.matrix = Matrix4x4.identity;
     }
+
+    static SquadMovement() {
+        NetworkBehaviour.RegisterCommandDelegate(typeof(SquadMovement), kCmdCmdWantPosition, InvokeCmdCmdWantPosition);
+        NetworkCRC.RegisterBehaviour("SquadMovement", 0);
+    }
+
+    protected static void InvokeCmdCmdWantPosition(NetworkBehaviour obj, NetworkReader reader) {
+        if (!NetworkServer.active) {
+            Debug.LogError("Command CmdWantPosition called on client.");
+            return;
+        }
+        ((SquadMovement)obj).CmdWantPosition(reader.ReadVector3());
+    }
+
+    public void CallCmdWantPosition(Vector3 pos) {
+        if (!NetworkClient.active) {
+            Debug.LogError("Command function CmdWantPosition called on server.");
+            return;
+        }
+
+        if (isServer) {
+            CmdWantPosition(pos);
+            return;
+        }
+
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)5);
+        networkWriter.WritePackedUInt32((uint)kCmdCmdWantPosition);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(pos);
+        SendCommandInternal(networkWriter, 0, "CmdWantPosition");
+    }
+
+    static int kCmdCmdWantPosition = -1843611869;
 }

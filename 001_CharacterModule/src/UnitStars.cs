@@ -1,4 +1,3 @@
-using Tactical;
 using System.Collections.Generic;
 using UnityEngine;
 

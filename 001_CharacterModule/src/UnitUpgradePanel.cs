@@ -1,13 +1,8 @@
-using Sfs2X;
-using Sfs2X.Core;
-using Sfs2X.Entities.Data;
-using Sfs2X.Requests;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
-using Tactical;
 using CharacterModule;
 using WeaponModule;
 using PlayerUnitsModule;

@@ -267,7 +267,7 @@ public static class ToolKit {
 		sb.AppendNumber(timeLeft.Seconds).Append(seconds);
 	}
 
-	static public Vector3 GetPositionOnScreen(Vector3 worldPosition)
+	static public Vector3 GetPositionOnScreen(this Vector3 worldPosition)
 	{
 		Camera mainCamera = Camera.main;
 		if (!mainCamera) return Vector3.zero;

@@ -1,0 +1,5 @@
+public interface ITutorial
+{
+    bool IsCompleted();
+    void Run();
+}

@@ -1,0 +1,8 @@
+public enum InGameCurrency
+{
+    NONE,
+    FREE,
+    GOLD,
+    GOLDEN_KEYS,
+    SILVER_KEYS
+}

@@ -1,0 +1,6 @@
+public enum MatchType
+{
+    RankedMatch,
+    CampaignMatch,
+    Tutorial
+}
