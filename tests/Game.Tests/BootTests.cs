@@ -1,0 +1,31 @@
+using System.Linq;
+using CharacterModule;
+using PlayerUnitsModule;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class BootTests
+    {
+        [Fact]
+        public void BootLoadsUnitStatsPlayerUnitsWeaponsAndTheFiveConfigs()
+        {
+            using (var game = new GameHarness())
+            {
+                GameHarness.Until(() => ConfigData.ConfigsLoaded() && CharacterManager.characterStatsLoaded
+                    && PlayerUnitsManager.playerUnitsLoaded && WeaponModule.WeaponManager.weaponStatsLoaded, 30f, "the boot data");
+
+                Assert.Equal(5, ConfigData._loadedConfigs);
+                Assert.NotNull(ConfigData.GetGameConfig());
+                Assert.NotNull(ConfigData.GetRankConfig());
+                Assert.NotNull(ConfigData.GetCampaignConfig());
+                Assert.NotNull(ConfigData.GetBotConfig());
+                Assert.NotNull(ConfigData.GetChestConfig());
+                Assert.NotEmpty(CharacterManager._characterStats);
+                Assert.Equal(6, PlayerUnitsManager._playerunits.Count);
+                Assert.Equal(3, PlayerUnitsManager._playerunits.Count(u => u._battleDeckPosition >= 0));
+            }
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One game per test: a clean engine, a fresh server stand-in on a free port (so a new player),
+    /// the game pointed at it and, when asked, the boot views put into the scene as the first scene
+    /// would.
+    /// </summary>
+    public sealed class GameHarness : IDisposable
+    {
+        public readonly GameServer.Server Server;
+
+        public GameHarness(bool boot = true)
+        {
+            EngineLoop.Reset();
+            ConfigData._requestedConfigs = 0;
+            ConfigData._loadedConfigs = 0;
+            CharacterModule.CharacterManager.characterStatsLoaded = false;
+            CharacterModule.CharacterManager._characterStats.Clear();
+            PlayerUnitsModule.PlayerUnitsManager.playerUnitsLoaded = false;
+            PlayerUnitsModule.PlayerUnitsManager._playerunits.Clear();
+            WeaponModule.WeaponManager.weaponStatsLoaded = false;
+            Server = GameServer.Server.Start(0);
+            NetworkRequestManager.SERVER_URL = Server.Url;
+            if (boot)
+            {
+                UnityEngine.Object.Instantiate(Resources.Load("Managers"));
+                UnityEngine.Object.Instantiate(Resources.Load("GUI"));
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds; fails the test if it never does.</summary>
+        public static void Until(Func<bool> condition, float maxSeconds = 30f, string what = null)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, maxSeconds), "timed out waiting for " + (what ?? "the condition"));
+        }
+
+        /// <summary>Boots and waits until the profile is loaded.</summary>
+        public void UntilProfileLoaded()
+        {
+            Until(() => ProfileManager.Instance != null && ProfileManager.Instance.Loaded, 30f, "the profile");
+        }
+
+        /// <summary>The player's record as the server keeps it, asked the way the game asks.</summary>
+        public JsonNode ServerGet(string route)
+        {
+            using (var client = new HttpClient())
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, Server.Url + route);
+                request.Headers.Add("x-dev", SystemInfo.deviceUniqueIdentifier);
+                return JsonNode.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        public static T Find<T>() where T : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Server.Dispose();
+        }
+    }
+}
