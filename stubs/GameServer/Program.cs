@@ -2,13 +2,16 @@
 using System;
 using System.Threading;
 
-public static class Program
+namespace GameServer
 {
-    public static void Main(string[] args)
+    public static class Program
     {
-        int port = args.Length > 0 ? int.Parse(args[0]) : 3055;
-        using var server = GameServer.Server.Start(port);
-        Console.WriteLine("Game server stand-in listening on " + server.Url);
-        Thread.Sleep(Timeout.Infinite);
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 3055;
+            using var server = Server.Start(port);
+            Console.WriteLine("Game server stand-in listening on " + server.Url);
+            Thread.Sleep(Timeout.Infinite);
+        }
     }
 }

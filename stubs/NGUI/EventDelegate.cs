@@ -5,10 +5,12 @@ using System.Reflection;
 using UnityEngine;
 
 // Either a callback or a target's method named by string, called through reflection with its parameters.
+[Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
+	[Serializable]
 	public class Parameter
 	{
 		public UnityEngine.Object obj;

@@ -11,8 +11,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// One game per test: a clean engine, a fresh server stand-in on a free port (so a new player),
-    /// the game pointed at it and, when asked, the boot views put into the scene as the first scene
-    /// would.
+    /// the game pointed at it and, when asked, the boot views put into the scene as the start does.
     /// </summary>
     public sealed class GameHarness : IDisposable
     {
@@ -31,10 +30,7 @@ namespace Game.Tests
             Server = GameServer.Server.Start(0);
             NetworkRequestManager.SERVER_URL = Server.Url;
             if (boot)
-            {
-                UnityEngine.Object.Instantiate(Resources.Load("Managers"));
-                UnityEngine.Object.Instantiate(Resources.Load("GUI"));
-            }
+                Program.Boot();
         }
 
         /// <summary>Runs frames until the condition holds; fails the test if it never does.</summary>

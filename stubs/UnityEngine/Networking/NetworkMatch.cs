@@ -19,7 +19,6 @@ namespace UnityEngine.Networking.Types
 		public NetworkAccessToken(byte[] array) { this.array = array; }
 		public NetworkAccessToken(string strArray) { array = string.IsNullOrEmpty(strArray) ? new byte[64] : Convert.FromBase64String(strArray); }
 		public string GetByteString() { return Convert.ToBase64String(array); }
-		public bool IsValid() { return Array.Exists(array, b => b != 0); }
 	}
 }
 

@@ -74,10 +74,7 @@ namespace UnityEngine.Networking
 		public void Write(byte value) { Grow(1)[0] = value; }
 		public void Write(bool value) { Write((byte)(value ? 1 : 0)); }
 		public void Write(short value) { BinaryPrimitives.WriteInt16LittleEndian(Grow(2), value); }
-		public void Write(ushort value) { BinaryPrimitives.WriteUInt16LittleEndian(Grow(2), value); }
 		public void Write(int value) { BinaryPrimitives.WriteInt32LittleEndian(Grow(4), value); }
-		public void Write(uint value) { BinaryPrimitives.WriteUInt32LittleEndian(Grow(4), value); }
-		public void Write(ulong value) { BinaryPrimitives.WriteUInt64LittleEndian(Grow(8), value); }
 		public void Write(float value) { BinaryPrimitives.WriteSingleLittleEndian(Grow(4), value); }
 		public void Write(string value)
 		{
@@ -85,9 +82,7 @@ namespace UnityEngine.Networking
 			WritePackedUInt32((uint)b.Length);
 			b.CopyTo(Grow(b.Length));
 		}
-		public void Write(Vector2 value) { Write(value.x); Write(value.y); }
 		public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
-		public void Write(Quaternion value) { Write(value.x); Write(value.y); Write(value.z); Write(value.w); }
 		public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
 
 		// Seven bits a byte, low bits first; the top bit says another byte follows.
@@ -108,7 +103,6 @@ namespace UnityEngine.Networking
 		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
 
 		public uint Position { get { return (uint)m_Pos; } }
-		public int Length { get { return m_Buffer.Length; } }
 
 		ReadOnlySpan<byte> Take(int n)
 		{
@@ -121,19 +115,14 @@ namespace UnityEngine.Networking
 		public byte ReadByte() { return Take(1)[0]; }
 		public bool ReadBoolean() { return ReadByte() != 0; }
 		public short ReadInt16() { return BinaryPrimitives.ReadInt16LittleEndian(Take(2)); }
-		public ushort ReadUInt16() { return BinaryPrimitives.ReadUInt16LittleEndian(Take(2)); }
 		public int ReadInt32() { return BinaryPrimitives.ReadInt32LittleEndian(Take(4)); }
-		public uint ReadUInt32() { return BinaryPrimitives.ReadUInt32LittleEndian(Take(4)); }
-		public ulong ReadUInt64() { return BinaryPrimitives.ReadUInt64LittleEndian(Take(8)); }
 		public float ReadSingle() { return BinaryPrimitives.ReadSingleLittleEndian(Take(4)); }
 		public string ReadString()
 		{
 			int n = (int)ReadPackedUInt32();
 			return Encoding.UTF8.GetString(Take(n));
 		}
-		public Vector2 ReadVector2() { return new Vector2(ReadSingle(), ReadSingle()); }
 		public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
-		public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
 		public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
 		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new() { TMsg m = new TMsg(); m.Deserialize(this); return m; }
 
@@ -171,7 +160,6 @@ namespace UnityEngine.Networking
 	public class NetworkCRC
 	{
 		internal static readonly Dictionary<string, int> s_Scripts = new Dictionary<string, int>();
-		public static bool scriptCRCCheck { get; set; } = true;
 		public static void RegisterBehaviour(string name, int channel) { s_Scripts[name] = channel; }
 	}
 }
