@@ -33,6 +33,29 @@ namespace Game.Tests
                 Program.Boot();
         }
 
+        /// <summary>
+        /// What a play scene would hold (scenes are not written): the players' cameras, the ground
+        /// and the markers that MatchManager turns into capture points (two supply points and the
+        /// victory point at the centre).
+        /// </summary>
+        public static void CreatePlayScene()
+        {
+            foreach (string name in new[] { "Main Camera (Player01)", "Main Camera (Player02)" })
+            {
+                var camera = new GameObject(name, typeof(Camera));
+                camera.tag = "MainCamera";
+                camera.transform.position = new Vector3(0, 40, -40);
+                camera.transform.rotation = Quaternion.Euler(45, 0, 0);
+            }
+            var ground = new GameObject("Ground", typeof(BoxCollider));
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+            new GameObject("ManPower1").transform.position = new Vector3(-25, 0, 10);
+            new GameObject("ManPower2").transform.position = new Vector3(25, 0, -10);
+            new GameObject("VictoryPoint").transform.position = Vector3.zero;
+        }
+
         /// <summary>Runs frames until the condition holds; fails the test if it never does.</summary>
         public static void Until(Func<bool> condition, float maxSeconds = 30f, string what = null)
         {
