@@ -31,6 +31,16 @@ public class CharacterSelectionButton : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The dragged copy is let go: the deploy panel spawns its unit where it was dropped.
+    /// </summary>
+    private void OnDragEnd()
+    {
+        CharacterSelection selection = FindObjectOfType<CharacterSelection>();
+        if (selection)
+            selection.OnDragEnd(transform);
+    }
+
     internal void Initialize(PlayerUnit unit)
     {
         // A missing unit or the NONE type hides the slot.

@@ -3,7 +3,7 @@ using UnityEngine.Networking;
 
 /// <summary>
 /// A player's seat in the lobby. The local one sends the profile's name and XP to the server and
-/// reports ready, so the lobby's countdown can start.
+/// reports ready once the lobby is full for the match, so the lobby's countdown can start.
 /// </summary>
 public class LobbyPlayer : NetworkLobbyPlayer
 {
@@ -29,7 +29,32 @@ public class LobbyPlayer : NetworkLobbyPlayer
         base.OnStartLocalPlayer();
 
         CallCmdSetProfile(ProfileManager.m_PlayerName, ProfileManager.m_PlayerXP);
-        SendReadyToBeginMessage();
+        ReadyWhenLobbyFull();
+    }
+
+    // A seat was taken: the local player may now have the opponent it waits for.
+    public override void OnClientEnterLobby()
+    {
+        base.OnClientEnterLobby();
+        foreach (NetworkLobbyPlayer slot in NGNetworkManager.instance.lobbySlots)
+        {
+            LobbyPlayer player = slot as LobbyPlayer;
+            if (player != null && player.isLocalPlayer)
+                player.ReadyWhenLobbyFull();
+        }
+    }
+
+    // Ready once the lobby holds the players the match is for, so a ranked host waits for its opponent.
+    void ReadyWhenLobbyFull()
+    {
+        int seated = 0;
+        foreach (NetworkLobbyPlayer slot in NGNetworkManager.instance.lobbySlots)
+        {
+            if (slot != null)
+                seated++;
+        }
+        if (!readyToBegin && seated >= NGNetworkManager.instance.PlayersForMatch)
+            SendReadyToBeginMessage();
     }
 
     public void RemovePlayer()

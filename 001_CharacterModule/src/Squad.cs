@@ -95,12 +95,12 @@ public class Squad : NGNetworkBehaviour
     [Command]
     public void CmdIndexChange(int value)
     {
-        playerIndex = value;
+        NetworkplayerIndex = value;
     }
     [Command]
     public void CmdTeamChange(int value)
     {
-        team = value;
+        Networkteam = value;
     }
 
     void OnNameChanged(string value)
@@ -148,6 +148,9 @@ public class Squad : NGNetworkBehaviour
                     targetHealthBar.healthBarFill.color = MatchManager.GetTeamColor(team);
                 }
                 targetHealthBar.targetSquad = this;
+                LinePath linePath = targetHealthBar.GetComponent<LinePath>();
+                if (linePath)
+                    linePath.squadMovement = movement;
             }
         }
     }

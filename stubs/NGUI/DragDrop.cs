@@ -79,7 +79,7 @@ public class UIDragDropItem : MonoBehaviour
 		StartDragging();
 	}
 
-	// With cloneOnDrag a copy is made beside the item and dragged instead.
+	// With cloneOnDrag a copy is made beside the item (told OnClone(original)) and dragged instead; it is destroyed on release.
 	public virtual void StartDragging()
 	{
 		if (!interactable || mDragging) return;
@@ -94,9 +94,9 @@ public class UIDragDropItem : MonoBehaviour
 		clone.transform.localPosition = mTrans.localPosition;
 		clone.transform.localRotation = mTrans.localRotation;
 		clone.transform.localScale = mTrans.localScale;
+		clone.SendMessage("OnClone", gameObject, SendMessageOptions.DontRequireReceiver);
 		UIDragDropItem item = clone.GetComponent<UIDragDropItem>();
 		if (item == null) return;
-		item.cloneOnDrag = false;
 		item.mTouch = mTouch;
 		item.mPressed = true;
 		item.mDragging = true;

@@ -64,22 +64,28 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	// Presses item, drags it onto surface (null: nowhere) and releases it there.
-	public static bool Drag(GameObject item, GameObject surface)
+	// Presses item, drags it onto surface (null: nowhere) in steps over the given frames and releases it there.
+	public static bool Drag(GameObject item, GameObject surface, int frames = 1)
 	{
 		if (!CanReceive(item)) return false;
 		MouseOrTouch t = Touch(item);
-		Vector3 to = surface ? surface.transform.position : item.transform.position;
+		Vector3 from = item.transform.position;
+		Vector3 to = surface ? surface.transform.position : from;
 		Notify(item, "OnPress", true);
 		t.dragged = item;
 		t.dragStarted = true;
 		t.delta = t.totalDelta = LocalDelta(item.transform, to);
 		Notify(item, "OnDragStart", null);
 		GameObject dragged = t.dragged;
-		t.delta = LocalDelta(dragged.transform, to);
-		t.totalDelta += t.delta;
-		lastWorldPosition = to;
-		Notify(dragged, "OnDrag", t.delta);
+		for (int i = 1; i <= frames; i++)
+		{
+			if (i > 1) EngineLoop.Step();
+			Vector3 at = Vector3.Lerp(from, to, (float)i / frames);
+			t.delta = LocalDelta(dragged.transform, at);
+			t.totalDelta += t.delta;
+			lastWorldPosition = at;
+			Notify(dragged, "OnDrag", t.delta);
+		}
 		hoveredObject = t.current = surface;
 		Notify(dragged, "OnDragEnd", null);
 		Notify(item, "OnPress", false);

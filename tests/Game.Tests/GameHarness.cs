@@ -27,6 +27,7 @@ namespace Game.Tests
             PlayerUnitsModule.PlayerUnitsManager.playerUnitsLoaded = false;
             PlayerUnitsModule.PlayerUnitsManager._playerunits.Clear();
             WeaponModule.WeaponManager.weaponStatsLoaded = false;
+            GUIManager.CurrentPanel = GUIManager.Panel.MainMenu;
             Server = GameServer.Server.Start(0);
             NetworkRequestManager.SERVER_URL = Server.Url;
             if (boot)
@@ -76,6 +77,22 @@ namespace Game.Tests
                 var request = new HttpRequestMessage(HttpMethod.Get, Server.Url + route);
                 request.Headers.Add("x-dev", SystemInfo.deviceUniqueIdentifier);
                 return JsonNode.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        /// <summary>
+        /// Sets fields of the player's record on the server the way the game saves it, e.g. before
+        /// Program.Boot(): "\"tutorial_completed\":true,\"xp\":700".
+        /// </summary>
+        public void ServerUpdatePlayer(string bundleFields)
+        {
+            string pid = (string)ServerGet("/player")["playerId"];
+            using (var client = new HttpClient())
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, Server.Url + "/player/update/" + pid);
+                request.Headers.Add("x-dev", SystemInfo.deviceUniqueIdentifier);
+                request.Content = new StringContent("{\"bundle\":{" + bundleFields + "}}", System.Text.Encoding.UTF8, "application/json");
+                Assert.True(client.Send(request).IsSuccessStatusCode, "the player update");
             }
         }
 

@@ -48,8 +48,9 @@ namespace UnityEngine
 		public static string cloudProjectId { get { return ""; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-		internal static string s_LastOpenedURL;
-		public static void OpenURL(string url) { s_LastOpenedURL = url; Debug.Log("OpenURL: " + url); }
+		// The last URL opened (nothing is opened here): for the start and the tests to see.
+		public static string lastOpenedURL { get; private set; }
+		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
 		public static void Quit() { EngineLoop.quitRequested = true; }
 	}
 

@@ -13,6 +13,7 @@ namespace UnityEngine.Networking
 
 		public string networkAddress = "localhost";
 		public GameObject playerPrefab;
+		public string offlineScene = "";
 		public bool autoCreatePlayer = true;
 		public NetworkMatch matchMaker;
 		public MatchInfo matchInfo;
@@ -91,6 +92,7 @@ namespace UnityEngine.Networking
 			NetworkServer.Shutdown();
 			if (matchInfo != null) { NetworkMatch.s_Matches.Remove(matchInfo.networkId); matchInfo = null; }
 			networkSceneName = "";
+			if (!string.IsNullOrEmpty(offlineScene)) SceneManager.LoadScene(offlineScene);
 		}
 
 		public void StopClient()
@@ -98,6 +100,7 @@ namespace UnityEngine.Networking
 			OnStopClient();
 			if (client != null) { client.Shutdown(); client = null; }
 			ClientScene.Clear();
+			if (!string.IsNullOrEmpty(offlineScene)) SceneManager.LoadScene(offlineScene);
 		}
 
 		public void StartMatchMaker()

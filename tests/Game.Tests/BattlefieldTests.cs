@@ -1,0 +1,145 @@
+using System.Linq;
+using CharacterModule;
+using PlayerUnitsModule;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class BattlefieldTests
+    {
+        // The markers CreatePlayScene makes; the flag's drop point is off the origin, as a zero
+        // wanted position means no order.
+        static readonly Vector3 ManPower1 = new Vector3(-25, 0, 10), ManPower2 = new Vector3(25, 0, -10), Flag = new Vector3(0, 0, 1);
+
+        // A player who has done the tutorial starts the first campaign battle (bot "Lt. Brandt").
+        static GameHarness CampaignMatch()
+        {
+            var game = new GameHarness(boot: false);
+            game.ServerUpdatePlayer("\"tutorial_completed\":true");
+            Program.Boot();
+            game.UntilProfileLoaded();
+            GameHarness.CreatePlayScene();
+            Assert.True(UICamera.Click(Gui("MainMenu/CampaignButton")));
+            Assert.True(UICamera.Click(Gui("MainMenu/Campaign/Battle")));
+            GameHarness.Until(() => MatchManager.instance != null && MatchManager.instance.matchStarted, 60f, "the campaign match");
+            return game;
+        }
+
+        static GameObject Gui(string path)
+        {
+            return GUIManager.instance.transform.Find(path).gameObject;
+        }
+
+        static string Text(string path)
+        {
+            return Gui(path).GetComponent<UILabel>().text;
+        }
+
+        // As the deploy slot does: the squad starts at the player's side and walks to the drop point.
+        static Squad Deploy(Vector3 to)
+        {
+            PlayerUnit rifles = PlayerUnitsManager._playerunits.First(u => u.Type == CharacterManager.CharacterTypes.LIGHT_INFANTRY);
+            var before = Squad.allInstances.ToList();
+            Squad.playerInstance.SpawnSquadAt(rifles, new Vector3(-50, 0, to.z), to);
+            Squad squad = null;
+            GameHarness.Until(() => (squad = Squad.allInstances.Except(before).FirstOrDefault()) != null && squad.isAlive && squad.characters[0].squad == squad && squad.IsSelected(), 5f, "the squad");
+            return squad;
+        }
+
+        static CapturePoint Point(string marker)
+        {
+            return CapturePoint.capturePoints.Single(p => p.name.EndsWith(" " + marker));
+        }
+
+        [Fact]
+        public void TheBotDeploysOnceItsManpowerAllowsAndSendsTheSquadToTheNearestPoint()
+        {
+            using (CampaignMatch())
+            {
+                MatchManager match = MatchManager.instance;
+                match.Networkteam1manpower = 0; // nothing to spend at first
+                int gap = match.team0manpower - match.team1manpower;
+                Squad bot = null;
+                GameHarness.Until(() => (bot = Squad.allInstances.FirstOrDefault(s => s.isBot)) != null, 20f, "a bot squad");
+
+                Assert.Equal(1, bot.team);
+                Assert.Contains(bot.Type, new[] { CharacterManager.CharacterTypes.LIGHT_INFANTRY, CharacterManager.CharacterTypes.HEAVY_INFANTRY });
+                int cost = CharacterManager.GetCharacterStats(bot.Type, bot.Rank, bot.Level).Deploycost;
+                Assert.Equal(gap + cost, match.team0manpower - match.team1manpower);
+                GameHarness.Until(() => ToolKit.Distance2D(bot.GetComponent<SquadMovement>().wantedPosition, ManPower2) < 7.1f, 10f, "the bot's order to the nearest point");
+            }
+        }
+
+        [Fact]
+        public void PointsHeldAloneAreCapturedTheFlagDrainsTheEnemyAndZeroPointsEndsTheMatch()
+        {
+            using (CampaignMatch())
+            {
+                MatchManager match = MatchManager.instance;
+                Deploy(Flag);
+                Deploy(Flag);
+                Deploy(Flag);
+                Deploy(ManPower1);
+                GameHarness.Until(() => Point("VictoryPoint").GetOwner() == 0 && Point("ManPower1").GetOwner() == 0, 15f, "the captures");
+
+                int manpower = match.team0manpower, enemyPoints = match.team1score;
+                EngineLoop.Run(10f);
+                Assert.InRange(match.team0manpower - manpower, 125, 145);
+                Assert.InRange(enemyPoints - match.team1score, 18, 22);
+                Assert.Equal("15/sec", Text("InGame/Supply/Rate"));
+                Color blue = MatchManager.GetTeamColor(0);
+                Assert.Equal(blue, Gui("InGame/Map/Victory").GetComponent<UISprite>().color);
+                Assert.Equal(blue, Gui("InGame/Map/Supply1").GetComponent<UISprite>().color);
+                Assert.NotEqual(blue, Gui("InGame/Map/Supply2").GetComponent<UISprite>().color);
+
+                match.Networkteam1score = 2; // the enemy is down to its last points
+                GameHarness.Until(() => !match.matchStarted, 5f, "the end of the match");
+                Assert.Equal(0, match.team1score);
+                Assert.Equal(GUIManager.Panel.VictoryScreen, GUIManager.CurrentPanel);
+            }
+        }
+
+        [Fact]
+        public void TheHudShowsNamesPointsSupplyTimeAndUnitRanges()
+        {
+            using (CampaignMatch())
+            {
+                MatchManager match = MatchManager.instance;
+                Assert.True(Gui("InGame/PreBattle/BattleStart").activeSelf);
+                Assert.Equal(ProfileManager.m_PlayerName, Text("InGame/PreBattle/BattleStart/Player"));
+                Assert.Equal("Lt. Brandt", Text("InGame/PreBattle/BattleStart/Opponent"));
+                EngineLoop.Run(0.5f);
+                Assert.Equal("100", Text("InGame/Points0/Value"));
+                Assert.Equal("80", Text("InGame/Points1/Value"));
+                Assert.Equal("Lt. Brandt", Text("InGame/Points1/Name"));
+                Assert.Equal(match.team0manpower.ToString(), Text("InGame/Supply/Value"));
+                Assert.Equal("10/sec", Text("InGame/Supply/Rate"));
+                Assert.Equal("1:" + (match.totalTimeLeft - 60).ToString("00"), Text("InGame/Timer/Label"));
+
+                // Dragging a unit card shows its range around the dragged copy until it is let go.
+                GameObject card = Gui("InGame/Deploy/Grid/Slot0");
+                UICamera.Notify(card, "OnPress", true);
+                UICamera.Notify(card, "OnDragStart", null);
+                RangeIndicator circle = GUIManager.instance.GetComponentsInChildren<RangeIndicator>().Single(r => r.targetWidget != null);
+                GameObject copy = circle.targetWidget.gameObject;
+                Assert.NotSame(card, copy);
+                Assert.Equal(20 * 22.5f, circle.GetComponent<UISprite>().width);
+                Assert.Equal(0.6f, circle.GetComponent<UISprite>().alpha);
+                copy.transform.localPosition += new Vector3(100, 200, 0);
+                EngineLoop.Step();
+                Assert.Equal(copy.transform.position, circle.transform.position);
+                UICamera.Notify(copy, "OnDragEnd", null);
+                EngineLoop.Run(0.1f);
+                Assert.True(copy == null && circle == null);
+
+                // The selected squad's unit shows its range; the others' are hidden.
+                Squad first = Deploy(new Vector3(-30, 0, 0));
+                Squad second = Deploy(new Vector3(-30, 0, 10));
+                EngineLoop.Run(0.5f);
+                Assert.Equal(0.6f, second.characters[0].rangeIndicator.GetComponent<UISprite>().alpha);
+                Assert.Equal(0f, first.characters[0].rangeIndicator.GetComponent<UISprite>().alpha);
+            }
+        }
+    }
+}

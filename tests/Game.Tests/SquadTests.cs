@@ -1,0 +1,119 @@
+using System.Linq;
+using CharacterModule;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SquadTests
+    {
+        static GameObject Gui(string path) { return GUIManager.instance.transform.Find(path).gameObject; }
+
+        static GameHarness TutorialMatch()
+        {
+            var game = new GameHarness();
+            GameHarness.CreatePlayScene();
+            GameHarness.Until(() => MatchManager.instance != null && MatchManager.instance.matchStarted, 60f, "the match");
+            return game;
+        }
+
+        // The spot of the screen (in the UI) over a point of the battlefield, where a finger lets go.
+        static GameObject Battlefield(Vector3 world)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            var point = new GameObject("Battlefield");
+            point.transform.position = UICamera.currentCamera.ScreenToWorldPoint(new Vector3(screen.x, screen.y, 0));
+            return point;
+        }
+
+        static Squad Deploy(string slot, Vector3 at)
+        {
+            Squad last = Squad.allInstances.Last();
+            Assert.True(UICamera.Drag(Gui("InGame/Deploy/Grid/" + slot), Battlefield(at)));
+            return Squad.allInstances.Last() != last ? Squad.allInstances.Last() : null;
+        }
+
+        [Fact]
+        public void DraggingAUnitCardOntoTheBattlefieldPaysManpowerAndSendsItsSquadThere()
+        {
+            using (var game = TutorialMatch())
+            {
+                var drop = new Vector3(-25, 0, 10);
+                int manpower = MatchManager.instance.GetManPower(0);
+                string cost = Gui("InGame/Deploy/Grid/Slot0/Cost").GetComponent<UILabel>().text;
+
+                Squad squad = Deploy("Slot0", drop);
+
+                Assert.Equal("30", cost);
+                Assert.Equal(manpower - 30, MatchManager.instance.GetManPower(0));
+                Assert.Equal(0, squad.team);
+                Character rifleman = Assert.Single(squad.characters);
+                Assert.Equal(CharacterManager.CharacterTypes.LIGHT_INFANTRY, rifleman.characterType);
+                Assert.Equal(100f, rifleman.health);
+                Assert.Equal(-50f, squad.transform.position.x, 0);
+                GameHarness.Until(() => Vector3.Distance(squad.transform.position, drop) < 2f, 20f, "the squad at the drop point");
+                Assert.Equal(4, Gui("InGame/Deploy/Grid").transform.childCount);
+                Assert.Equal(0, Gui("DragRoot").transform.childCount);
+
+                // The mortar team costs 70, more than is left: nothing is spawned or paid.
+                manpower = MatchManager.instance.GetManPower(0);
+                Assert.True(manpower < 70);
+                Assert.Null(Deploy("Slot1", drop));
+                Assert.Equal(manpower, MatchManager.instance.GetManPower(0));
+            }
+        }
+
+        [Fact]
+        public void ATapOrTheHealthBarSelectsASquadAndADragFromTheBarDrawsThePathItWalks()
+        {
+            using (var game = TutorialMatch())
+            {
+                Squad first = Deploy("Slot0", new Vector3(-25, 0, 10));
+                EngineLoop.Run(1f);
+                Squad second = Deploy("Slot0", new Vector3(-25, 0, -10));
+                EngineLoop.Run(1f);
+                GameObject bar = Gui("InGame/Health0");
+                Assert.Same(second, bar.GetComponent<HealthBar>().targetSquad);
+
+                Gesture.RaiseTouchUp(Camera.main.WorldToScreenPoint(first.transform.position));
+                Assert.True(first.IsSelected());
+                Assert.False(second.IsSelected());
+
+                Assert.True(UICamera.Click(bar));
+                Assert.True(second.IsSelected());
+                Assert.False(first.IsSelected());
+
+                Assert.True(UICamera.Drag(bar, Battlefield(new Vector3(10, 0, -5)), 30));
+                var knots = bar.GetComponent<LinePath>().trail.spline.knots;
+                Assert.True(knots.Count > 10);
+                Vector3 end = knots.Last().position;
+                Assert.True(end.x > 5f);
+                GameHarness.Until(() => ToolKit.Distance2D(second.transform.position, end) < 2f, 30f, "the squad at the end of its path");
+            }
+        }
+
+        [Fact]
+        public void SquadsFacingEachOtherInRangeShootUntilAUnitDies()
+        {
+            using (var game = TutorialMatch())
+            {
+                // The enemy captures the second supply point; the riflemen walk up to it.
+                var point = new Vector3(25, 0, -10);
+                MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, point, point);
+                Squad enemy = Squad.allInstances.Last();
+                HealthBar enemyBar = Gui("InGame/Health1").GetComponent<HealthBar>();
+                Assert.Same(enemy, enemyBar.targetSquad);
+                Squad player = Deploy("Slot0", new Vector3(8, 0, -10));
+                Character ours = player.characters[0], theirs = enemy.characters[0];
+
+                GameHarness.Until(() => !ours.isAlive || !theirs.isAlive, 40f, "a unit to die");
+                Assert.True(ours.health < 100f && theirs.health < 100f);
+                Character dead = ours.isAlive ? theirs : ours;
+                Assert.Equal(0f, dead.health);
+                Assert.DoesNotContain(dead, Character.allInstances);
+                EngineLoop.Step();
+                Assert.True(enemyBar.healthBar.value < 1f);
+            }
+        }
+    }
+}
