@@ -177,6 +177,16 @@ public class Character : NGNetworkBehaviour
             return;
 
         Transform t = squad.cachedTransform;
+        // The lead turns its standing squad toward the nearest enemy in range, so one beside or
+        // behind comes into the field of view (off while a turret or moving fire aims instead).
+        SquadShootAI ai = squad.shootAI;
+        if (squadSlot == 0 && ai && ai.hasAuthority && ai.rotateTowardsTarget && ai.hasTarget && squad.movement && squad.movement.wantedDirection == Vector3.zero && CharacterStat)
+        {
+            Vector3 dir = ai.closestTarget.transform.position - cachedTransform.position;
+            dir.y = 0f;
+            if (dir.sqrMagnitude > 0.0001f)
+                t.rotation = Quaternion.RotateTowards(t.rotation, Quaternion.LookRotation(dir), CharacterStat.RotationSpeed * Time.deltaTime);
+        }
         realPosition = t.TransformPoint(squad.characterSlots[squadSlot]);
         realRotation = t.rotation;
         cachedTransform.position = realPosition;

@@ -97,13 +97,16 @@ namespace Game.Tests
         {
             using (var game = TutorialMatch())
             {
-                // The enemy captures the second supply point; the riflemen walk up to it.
+                // The riflemen hold the first supply point; the enemy is ordered up to them, as the bot orders its squads.
                 var point = new Vector3(25, 0, -10);
                 MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, point, point);
                 Squad enemy = Squad.allInstances.Last();
                 HealthBar enemyBar = Gui("InGame/Health1").GetComponent<HealthBar>();
                 Assert.Same(enemy, enemyBar.targetSquad);
-                Squad player = Deploy("Slot0", new Vector3(8, 0, -10));
+                var held = new Vector3(-20, 0, 10);
+                Squad player = Deploy("Slot0", held);
+                GameHarness.Until(() => ToolKit.Distance2D(player.transform.position, held) < 2f, 30f, "the riflemen at their point");
+                enemy.GetComponent<SquadMovement>().CallCmdWantPosition(held + new Vector3(12, 0, 0));
                 Character ours = player.characters[0], theirs = enemy.characters[0];
 
                 GameHarness.Until(() => !ours.isAlive || !theirs.isAlive, 40f, "a unit to die");

@@ -65,6 +65,16 @@ namespace UnityEngine
 			lock (s_Requests) { pending = s_Requests.ToArray(); s_Requests.Clear(); }
 			if (pending.Length > 0) { try { Task.WaitAll(pending, TimeSpan.FromSeconds(30)); } catch (Exception) { } }
 
+			// Start for new components (components started by others' Start join in)
+			List<Component> all = Lifecycle.s_Ticking;
+			for (int i = 0; i < all.Count; i++)
+			{
+				Component c = all[i];
+				if (c.m_Started || c.m_Destroyed || !c.m_Awoken || !c.IsEnabledForMessages || !c.m_GameObject.activeInHierarchy) continue;
+				c.m_Started = true;
+				Messages.Send(c, "Start");
+			}
+
 			// Fixed steps
 			s_FixedAccum += FrameTime * Time.timeScale;
 			while (s_FixedAccum >= Time.fixedDeltaTime - 1e-7 && Time.fixedDeltaTime > 0f)
@@ -75,16 +85,6 @@ namespace UnityEngine
 				try { Physics.SimulateStep(Time.fixedDeltaTime); } catch (Exception e) { Debug.LogException(e); }
 				Time.s_InFixed = false;
 				Coroutines.Run(Coroutine.Wait.Fixed);
-			}
-
-			// Start for new components (components started by others' Start join in)
-			List<Component> all = Lifecycle.s_Ticking;
-			for (int i = 0; i < all.Count; i++)
-			{
-				Component c = all[i];
-				if (c.m_Started || c.m_Destroyed || !c.m_Awoken || !c.IsEnabledForMessages || !c.m_GameObject.activeInHierarchy) continue;
-				c.m_Started = true;
-				Messages.Send(c, "Start");
 			}
 
 			Tick("Update", true);
