@@ -14,9 +14,23 @@ namespace Game.Tests
                 Assert.Equal(1000, ProfileManager.m_PlayerGold);
                 Assert.False(string.IsNullOrEmpty(ProfileManager.m_PlayerId));
 
+                // The name input's change reaches ProfileManager.OnNameChange, as the start joins them.
                 LobbyMainMenu.instance.playerNameInput.value = "Rookie";
-                ProfileManager.Instance.OnNameChange();
                 GameHarness.Until(() => (string)game.ServerGet("/player")["name"] == "Rookie", 10f, "the saved name");
+            }
+        }
+
+        [Fact]
+        public void ResumingTheAppRenewsTheToken()
+        {
+            using (var game = new GameHarness())
+            {
+                game.UntilProfileLoaded();
+                string token = ProfileManager.m_ServerToken;
+
+                EngineLoop.SendApplicationPause(false);
+                GameHarness.Until(() => ProfileManager.m_ServerToken != token, 10f, "the new token");
+                Assert.False(string.IsNullOrEmpty(ProfileManager.m_ServerToken));
             }
         }
     }
