@@ -26,4 +26,16 @@ public class FeedbackForm : MonoBehaviour
         PlayerPrefs.SetInt("GaveFeedback", 1);
         gaveFeedback = 1;
     }
+
+    public void OnLike()
+    {
+        AnalyticsEventSender.SendRateGameEvent(true);
+        GUIManager.instance.ChangeTo(GUIManager.Panel.MainMenu);
+    }
+
+    public void OnDislike()
+    {
+        AnalyticsEventSender.SendRateGameEvent(false);
+        GUIManager.instance.ChangeTo(GUIManager.Panel.MainMenu);
+    }
 }

@@ -45,6 +45,11 @@ public class GUIManager : MonoBehaviour
 	public GameObject rateGamePanel;
 	public GameObject resultsPanel;
 
+	/// <summary>
+	/// The tabs that switch between the main menu and the army panel, shown on both.
+	/// </summary>
+	public GameObject bottomMenu;
+
 	public GameObject collectDialog;
 	public GameObject chestUnlockDialog;
 	public GameObject unitUpgradeLoadingDialog;
@@ -130,6 +135,7 @@ public class GUIManager : MonoBehaviour
 				SetActive(panels[i], false);
 		}
 		SetActive(target, true);
+		SetActive(bottomMenu, panel == Panel.MainMenu || panel == Panel.SquadSelection);
 
 		if (OnPanelChanged != null)
 			OnPanelChanged();

@@ -339,12 +339,14 @@ namespace GameServer
         JsonObject Toplist(Player p)
         {
             var order = _players.OrderByDescending(x => x.Score).ThenByDescending(x => x.Xp).ToList();
-            JsonNode Entry(int i) => new JsonObject { ["id"] = order[i].Id, ["position"] = i + 1, ["name"] = order[i].Name, ["score"] = order[i].Score, ["xp"] = order[i].Xp };
-            int at = order.IndexOf(p), from = Math.Max(0, at - 2), to = Math.Min(order.Count, at + 3);
+            // A fixed number of entries, an empty one where no player stands, so each row keeps its index.
+            JsonNode Entry(int i) => i < 0 || i >= order.Count ? new JsonObject()
+                : new JsonObject { ["id"] = order[i].Id, ["position"] = i + 1, ["name"] = order[i].Name, ["score"] = order[i].Score, ["xp"] = order[i].Xp };
+            int at = order.IndexOf(p);
             return new JsonObject
             {
-                ["toplist"] = new JsonArray(Enumerable.Range(0, Math.Min(10, order.Count)).Select(Entry).ToArray()),
-                ["position"] = new JsonArray(Enumerable.Range(from, to - from).Select(Entry).ToArray())
+                ["toplist"] = new JsonArray(Enumerable.Range(0, 10).Select(Entry).ToArray()),
+                ["position"] = new JsonArray(Enumerable.Range(at - 2, 5).Select(Entry).ToArray())
             };
         }
 

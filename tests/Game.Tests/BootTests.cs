@@ -25,6 +25,11 @@ namespace Game.Tests
                 Assert.NotEmpty(CharacterManager._characterStats);
                 Assert.Equal(6, PlayerUnitsManager._playerunits.Count);
                 Assert.Equal(3, PlayerUnitsManager._playerunits.Count(u => u._battleDeckPosition >= 0));
+
+                // The social manager stands with the other managers, its Facebook listener added and the plug-in set up.
+                Assert.NotNull(SocialManager.Instance.GetComponent<Prime31.FacebookEventListener>());
+                Assert.True(Prime31.FacebookCombo.isInitialized);
+                Assert.False(SocialManager.Instance.IsAuthenticated());
             }
         }
     }

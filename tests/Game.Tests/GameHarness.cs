@@ -70,27 +70,27 @@ namespace Game.Tests
         }
 
         /// <summary>The player's record as the server keeps it, asked the way the game asks.</summary>
-        public JsonNode ServerGet(string route)
+        public JsonNode ServerGet(string route, string device = null)
         {
             using (var client = new HttpClient())
             {
                 var request = new HttpRequestMessage(HttpMethod.Get, Server.Url + route);
-                request.Headers.Add("x-dev", SystemInfo.deviceUniqueIdentifier);
+                request.Headers.Add("x-dev", device ?? SystemInfo.deviceUniqueIdentifier);
                 return JsonNode.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
             }
         }
 
         /// <summary>
-        /// Sets fields of the player's record on the server the way the game saves it, e.g. before
-        /// Program.Boot(): "\"tutorial_completed\":true,\"xp\":700".
+        /// Sets fields of the player's record (or another device's) on the server the way the game
+        /// saves it, e.g. before Program.Boot(): "\"tutorial_completed\":true,\"xp\":700".
         /// </summary>
-        public void ServerUpdatePlayer(string bundleFields)
+        public void ServerUpdatePlayer(string bundleFields, string device = null)
         {
-            string pid = (string)ServerGet("/player")["playerId"];
+            string pid = (string)ServerGet("/player", device)["playerId"];
             using (var client = new HttpClient())
             {
                 var request = new HttpRequestMessage(HttpMethod.Post, Server.Url + "/player/update/" + pid);
-                request.Headers.Add("x-dev", SystemInfo.deviceUniqueIdentifier);
+                request.Headers.Add("x-dev", device ?? SystemInfo.deviceUniqueIdentifier);
                 request.Content = new StringContent("{\"bundle\":{" + bundleFields + "}}", System.Text.Encoding.UTF8, "application/json");
                 Assert.True(client.Send(request).IsSuccessStatusCode, "the player update");
             }

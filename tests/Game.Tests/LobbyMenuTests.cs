@@ -30,6 +30,16 @@ namespace Game.Tests
             return Gui(path).GetComponent<UILabel>().text;
         }
 
+        /// <summary>A leaderboard row's position, name and score as shown, or null when it shows nothing.</summary>
+        static string[] Row(string path)
+        {
+            string[] labels = { "Position", "Name", "Score" };
+            Transform row = Gui("MainMenu/Leaderboard/" + path).transform;
+            if (!row.Find("Name").gameObject.activeInHierarchy)
+                return null;
+            return labels.Select(l => row.Find(l).GetComponent<UILabel>().text).ToArray();
+        }
+
         /// <summary>Picks the battle in the open campaign menu, starts it and waits for the match.</summary>
         static void StartBattle(int index)
         {
@@ -59,6 +69,7 @@ namespace Game.Tests
                 Assert.InRange(match.totalTimeLeft, 121, 150);
                 Assert.Equal("Cpt. Vogel", match.team1name);
                 Assert.Equal(GUIManager.Panel.InGame, GUIManager.CurrentPanel);
+                Assert.False(Gui("BottomMenu").activeSelf);
             }
         }
 
@@ -113,18 +124,26 @@ namespace Game.Tests
         {
             using (var game = ReturningPlayer("\"name\":\"Rookie\",\"score\":1234,\"xp\":" + xp))
             {
+                game.ServerUpdatePlayer("\"name\":\"Veteran\",\"score\":5000", "another-device");
                 Assert.True(UICamera.Click(Gui("MainMenu/LeaderboardButton")));
                 Leaderboard board = Gui("MainMenu/Leaderboard").GetComponent<Leaderboard>();
                 GameHarness.Until(() => !Gui("MainMenu/Leaderboard/Loading").activeSelf, 10f, "the top list");
 
-                LeaderboardPlayer first = board.GetLeaderboardPlayerAt(0);
-                Assert.Equal("Rookie", first.name);
-                Assert.Equal(1, first.position);
-                Assert.Equal(1234, first.score);
+                // The other player leads; rows with no player stay empty.
+                Assert.Equal(new[] { "1", "Veteran", "5000" }, Row("Top/0"));
+                Assert.Equal(new[] { "2", "Rookie", "1234" }, Row("Top/1"));
+                Assert.Null(Row("Top/2"));
                 Assert.True(Gui("MainMenu/Leaderboard/Top").activeSelf);
                 Assert.Equal(ranked, Gui("MainMenu/Leaderboard/Player").activeSelf);
                 Assert.Equal(!ranked, Gui("MainMenu/Leaderboard/RankedUnlocks").activeSelf);
                 Assert.Equal("Ranked play unlocked at player level 5", Label("MainMenu/Leaderboard/RankedUnlocks"));
+                if (ranked)
+                {
+                    // The window around the player: the one above, the player in the middle, no one below.
+                    Assert.Equal(new[] { "1", "Veteran", "5000" }, Row("Player/11"));
+                    Assert.Equal(new[] { "2", "Rookie", "1234" }, Row("Player/12"));
+                    Assert.Null(Row("Player/13"));
+                }
             }
         }
 
@@ -136,20 +155,21 @@ namespace Game.Tests
                 Assert.Equal("2500", Label("MainMenu/TopMenu/Gold"));
                 Assert.Equal("7", Label("MainMenu/TopMenu/SilverKeys"));
                 Assert.Equal("2", Label("MainMenu/TopMenu/GoldenKeys"));
-                Assert.True(Gui("MainMenu/BottomMenu/BattleTab/Selected").activeSelf);
+                Assert.True(Gui("BottomMenu/BattleTab/Selected").activeInHierarchy);
 
-                Assert.True(UICamera.Click(Gui("MainMenu/BottomMenu/ArmyTab")));
+                Assert.True(UICamera.Click(Gui("BottomMenu/ArmyTab")));
                 Assert.Equal(GUIManager.Panel.SquadSelection, GUIManager.CurrentPanel);
                 Assert.True(Gui("SquadSelection").activeSelf);
                 Assert.False(Gui("MainMenu").activeSelf);
-                Assert.True(Gui("MainMenu/BottomMenu/ArmyTab/Selected").activeSelf);
-                Assert.False(Gui("MainMenu/BottomMenu/BattleTab/Selected").activeSelf);
+                Assert.True(Gui("BottomMenu/ArmyTab/Selected").activeInHierarchy);
+                Assert.True(Gui("BottomMenu/BattleTab/Label").activeInHierarchy);
+                Assert.False(Gui("BottomMenu/BattleTab/Selected").activeSelf);
 
-                Assert.True(UICamera.Click(Gui("SquadSelection/Apply")));
+                Assert.True(UICamera.Click(Gui("BottomMenu/BattleTab")));
                 Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
                 Assert.False(Gui("SquadSelection").activeSelf);
-                Assert.True(Gui("MainMenu/BottomMenu/BattleTab/Selected").activeInHierarchy);
-                Assert.True(Gui("MainMenu/BottomMenu/ArmyTab/Label").activeInHierarchy);
+                Assert.True(Gui("BottomMenu/BattleTab/Selected").activeInHierarchy);
+                Assert.True(Gui("BottomMenu/ArmyTab/Label").activeInHierarchy);
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using Area730.Notifications;
 using DeltaDNA;
-using Prime31;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -215,20 +214,19 @@ namespace Game.Tests
                 Assert.Equal(GUIManager.Panel.RateGamePanel, GUIManager.CurrentPanel);
                 Assert.True(Gui("RateGame").activeInHierarchy);
                 Assert.False(FeedbackForm.ShouldPrompt());
+
+                Assert.True(UICamera.Click(Gui("RateGame/Like")));
+                Assert.NotNull(Sent("userFeedback", "userFeedback", "LIKE"));
+                Assert.Equal(GUIManager.Panel.MainMenu, GUIManager.CurrentPanel);
+                Assert.False(Gui("RateGame").activeInHierarchy);
             }
         }
 
         [Fact]
-        public void SocialSignInIsSetUpAndABannerClickOpensItsLink()
+        public void ABannerClickOpensItsLink()
         {
             using (new GameHarness(boot: false))
             {
-                var social = new GameObject("SocialManager").AddComponent<SocialManager>();
-                Assert.Same(social, SocialManager.Instance);
-                Assert.NotNull(social.GetComponent<FacebookEventListener>());
-                Assert.True(FacebookCombo.isInitialized);
-                Assert.False(social.IsAuthenticated());
-
                 OpenURL banner = Banner(new List<string> { "https://example.com/a", "https://example.com/b" }, new List<string> { "a", "b" });
                 Assert.True(UICamera.Click(banner.gameObject));
                 Assert.Equal(banner.androidURLs[banner.spriteNames.IndexOf(banner.icon.spriteName)], Application.lastOpenedURL);
