@@ -42,7 +42,7 @@ namespace Game.Tests
         {
             using (var game = Lobby("\"gold\":20000", 11))
             {
-                Assert.True(UICamera.Click(Gui("MainMenu/BottomMenu/ArmyTab")));
+                Assert.True(UICamera.Click(Gui("BottomMenu/ArmyTab")));
                 Assert.Equal(GUIManager.Panel.SquadSelection, GUIManager.CurrentPanel);
                 Transform grid = Gui("SquadSelection/Scroll/Grid").transform;
                 Assert.Equal(14, grid.GetComponentsInChildren<UnitDragItem>().Length);

@@ -54,7 +54,7 @@ namespace Game.Tests
         // From the lobby's army tab, the info button of the card of a unit out of the deck.
         static void OpenInfo(string unitId)
         {
-            Assert.True(UICamera.Click(Find("MainMenu/BottomMenu/ArmyTab")));
+            Assert.True(UICamera.Click(Find("BottomMenu/ArmyTab")));
             GameHarness.Until(() => UnitDragItem.allInstances.Any(c => c.unitID == unitId), 5f, "the card");
             UnitDragItem card = UnitDragItem.allInstances.First(c => c.unitID == unitId);
             Assert.True(UICamera.Click(card.transform.Find("Info").gameObject));
