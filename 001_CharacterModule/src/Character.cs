@@ -6,7 +6,7 @@ using CharacterModule;
 using WeaponModule;
 
 /// <summary>
-/// One unit of a squad. It stands on its squad's slot, shoots through its CharacterAI, and on the
+/// One unit of a squad. It walks to its squad's slot, shoots through its CharacterAI, and on the
 /// server loses health to enemy fire; at zero health it is dead and no longer a target.
 /// </summary>
 public class Character : NGNetworkBehaviour
@@ -41,6 +41,7 @@ public class Character : NGNetworkBehaviour
     internal Squad squad;
     internal CharacterAI characterAi;
     internal RangeIndicator rangeIndicator;
+    MinimapDot m_MinimapDot;
 
     CharacterModule.CharacterStat m_Stat;
     WeaponModule.WeaponStat m_WeaponStat;
@@ -115,6 +116,8 @@ public class Character : NGNetworkBehaviour
     {
         if (rangeIndicator)
             Destroy(rangeIndicator.gameObject);
+        if (m_MinimapDot)
+            Destroy(m_MinimapDot.gameObject);
     }
 
     void Start()
@@ -154,6 +157,8 @@ public class Character : NGNetworkBehaviour
             rangeIndicator.targetCharacter = this;
             rangeIndicator.SetRange(weaponStats.range);
         }
+        if (GUIManager.instance)
+            m_MinimapDot = GUIManager.instance.AddMinimapDot(this);
 
         // Dropped from the air (paratroopers): a parachute brings it down.
         if (cachedTransform.position.y > 0.5f)
@@ -161,6 +166,9 @@ public class Character : NGNetworkBehaviour
             m_Parachute = new GameObject("Parachute").AddComponent<Parachute>();
             m_Parachute.parent = this;
         }
+
+        if (navAgent && CharacterStat)
+            navAgent.speed = CharacterStat.MovementSpeed;
 
         characterAi = GetComponent<CharacterAI>();
         if (!characterAi)
@@ -172,7 +180,8 @@ public class Character : NGNetworkBehaviour
 
     void Update()
     {
-        // Stands on its squad's slot, except while falling or dead.
+        // Walks to its squad's slot through its agent (or stands on it without one), except while
+        // falling or dead.
         if (!squad || !isAlive || m_Parachute)
             return;
 
@@ -189,7 +198,10 @@ public class Character : NGNetworkBehaviour
         }
         realPosition = t.TransformPoint(squad.characterSlots[squadSlot]);
         realRotation = t.rotation;
-        cachedTransform.position = realPosition;
+        if (navAgent)
+            navAgent.SetDestination(realPosition);
+        else
+            cachedTransform.position = realPosition;
         cachedTransform.rotation = realRotation;
     }
 

@@ -50,6 +50,11 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	public GameObject bottomMenu;
 
+	/// <summary>
+	/// The in-game map, where each unit has its dot.
+	/// </summary>
+	public Transform minimap;
+
 	public GameObject collectDialog;
 	public GameObject chestUnlockDialog;
 	public GameObject unitUpgradeLoadingDialog;
@@ -227,5 +232,19 @@ public class GUIManager : MonoBehaviour
 		indicator.targetWidget = target;
 		indicator.targetOffset = offset;
 		return indicator;
+	}
+
+	/// <summary>
+	/// A dot on the map that follows the unit.
+	/// </summary>
+	public MinimapDot AddMinimapDot(Character target)
+	{
+		GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("GUI/MinimapDot"));
+		go.transform.parent = minimap;
+		go.transform.ResetLocal();
+
+		MinimapDot dot = go.GetComponent<MinimapDot>();
+		dot.target = target;
+		return dot;
 	}
 }

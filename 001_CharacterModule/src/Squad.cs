@@ -130,6 +130,9 @@ public class Squad : NGNetworkBehaviour
     void OnTeamChanged(int value)
     {
         team = value;
+        // A squad of units is the tutorial's player or enemy squad once its team is known.
+        if (team >= 0 && Type != CharacterManager.CharacterTypes.NONE && !GetComponent<TutorialElement>())
+            gameObject.AddComponent<TutorialElement>().descriptor = new TutorialElementDescriptor { element = playerInstance && team == playerInstance.team ? eHLElement.PLAYER_SQUAD : eHLElement.ENEMY_SQUAD };
         RefreshData();
     }
     internal void RefreshData()

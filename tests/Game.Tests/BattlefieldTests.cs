@@ -133,12 +133,25 @@ namespace Game.Tests
                 EngineLoop.Run(0.1f);
                 Assert.True(copy == null && circle == null);
 
-                // The selected squad's unit shows its range; the others' are hidden.
+                // The selected squad's unit shows its range around it on the screen; the others' are hidden.
                 Squad first = Deploy(new Vector3(-30, 0, 0));
-                Squad second = Deploy(new Vector3(-30, 0, 10));
+                Squad second = Deploy(new Vector3(-10, 0, 10));
                 EngineLoop.Run(0.5f);
-                Assert.Equal(0.6f, second.characters[0].rangeIndicator.GetComponent<UISprite>().alpha);
+                Character unit = second.characters[0];
+                Assert.Equal(0.6f, unit.rangeIndicator.GetComponent<UISprite>().alpha);
                 Assert.Equal(0f, first.characters[0].rangeIndicator.GetComponent<UISprite>().alpha);
+                Vector3 onScreen = Camera.main.WorldToScreenPoint(unit.transform.position);
+                Vector3 range = UICamera.currentCamera.WorldToScreenPoint(unit.rangeIndicator.transform.position);
+                Assert.InRange(range.x - onScreen.x, -1f, 1f);
+                Assert.InRange(range.y - onScreen.y, -1f, 1f);
+
+                // Each unit has a dot on the map, which follows it as it walks (the map spans 25 m
+                // each way from the centre over 115 units).
+                MinimapDot dot = Gui("InGame/Map").GetComponentsInChildren<MinimapDot>().Single(d => d.target == unit);
+                GameHarness.Until(() => unit.transform.position.x > -20f, 10f, "the unit on the map");
+                EngineLoop.Step();
+                Assert.Equal(unit.transform.position.x / 25f * 115f, dot.transform.localPosition.x, 1);
+                Assert.Equal(10f / 25f * 115f, dot.transform.localPosition.y, 1);
             }
         }
     }

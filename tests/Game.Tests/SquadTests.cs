@@ -118,5 +118,53 @@ namespace Game.Tests
                 Assert.True(enemyBar.healthBar.value < 1f);
             }
         }
+
+        [Fact]
+        public void WalkingRangersLockOnAnEnemyAheadAndNotOnOneBehind()
+        {
+            using (var game = TutorialMatch())
+            {
+                // The rangers walk east past an enemy who holds his ground beside their way (no bot orders
+                // him); their squad is made to see all around, so only their weapons' facing decides the lock.
+                MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.HEAVY_INFANTRY, 1, 1, new Vector3(25, 0, -10), new Vector3(25, 0, -10));
+                Object.Destroy(Squad.allInstances.Last().GetComponent<BotAI>());
+                MatchManager.instance.SpawnBotAt(0, CharacterManager.CharacterTypes.RANGER, 1, 1, new Vector3(5, 0, -14), new Vector3(50, 0, -14));
+                Squad rangers = Squad.allInstances.Last();
+                rangers.shootAI.fov = 360f;
+                EngineLoop.Step();
+                Character ranger = rangers.characters[0];
+
+                GameHarness.Until(() => ranger.transform.position.x > 12f, 10f, "the rangers on their way");
+                Assert.True(ranger.navAgent.velocity.magnitude > 1f);
+                Assert.True(rangers.shootAI.hasVisibleTarget);
+                Assert.True(rangers.shootAI.targetLocked);
+
+                GameHarness.Until(() => ranger.transform.position.x > 33f, 10f, "the rangers past the enemy");
+                Assert.True(ranger.navAgent.velocity.magnitude > 1f);
+                Assert.True(rangers.shootAI.hasVisibleTarget);
+                Assert.False(rangers.shootAI.targetLocked);
+            }
+        }
+
+        [Fact]
+        public void ATanksTurretTurnsToItsTargetBeforeItFires()
+        {
+            using (var game = TutorialMatch())
+            {
+                // The tank faces east; the enemy stands ahead and to its right.
+                MatchManager.instance.SpawnBotAt(0, CharacterManager.CharacterTypes.M4_SHERMAN, 1, 1, new Vector3(-20, 0, -20), new Vector3(-20, 0, -20));
+                Squad tank = Squad.allInstances.Last();
+                MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, new Vector3(-5, 0, -28), new Vector3(-5, 0, -28));
+                Squad enemy = Squad.allInstances.Last();
+
+                GameHarness.Until(() => tank.shootAI.canShootTarget, 10f, "the turret on its target");
+                Transform turret = tank.characters[0].GetComponent<TankTurretAI>().turretBone;
+                Vector3 heading = turret.rotation * Vector3.down; // the model is z-up, its barrel along -y
+                Vector3 toEnemy = enemy.characters[0].transform.position - turret.position;
+                heading.y = toEnemy.y = 0f;
+                Assert.InRange(Vector3.Angle(heading, toEnemy), 0f, 5f);
+                Assert.InRange(Vector3.Angle(tank.transform.forward, toEnemy), 20f, 40f);
+            }
+        }
     }
 }

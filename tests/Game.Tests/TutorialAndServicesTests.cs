@@ -69,6 +69,12 @@ namespace Game.Tests
             Assert.True(UICamera.Click(Gui("TutorialUI")));
         }
 
+        // What an arrow points at, or from.
+        static GameObject End(TutorialHLArrow arrow, string end)
+        {
+            return (GameObject)typeof(TutorialHLArrow).GetField(end, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(arrow);
+        }
+
         static void Deploy(Vector3 at)
         {
             Assert.True(UICamera.Drag(Gui("InGame/Deploy/Grid/Slot0"), Battlefield(at)));
@@ -104,6 +110,8 @@ namespace Game.Tests
 
                 Dismiss("Move your Rifleman to the next [FFDB32]SUPPLY POINT[-]");
                 Arrow("InGame/Map/Supply2");
+                Squad rifles = Squad.allInstances.Single(q => q.team == 0 && q.characters != null);
+                Assert.Same(rifles.gameObject, End(Gui("InGame/Map/Supply2").GetComponentInChildren<TutorialHLArrow>(), "fromHighlight"));
                 Move(new Vector3(25, 0, -10));
 
                 Show("Let's win this battle!\n\nCapture the VICTORY POINT");
@@ -115,6 +123,9 @@ namespace Game.Tests
                 Arrow("InGame/Points1");
                 Assert.Equal(0, Squad.allInstances.Count(q => q.team == 1));
                 Dismiss("You captured the VICTORY POINT!");
+                Show("The enemy is attacking us!");
+                GameHarness.Until(() => Gui("InGame").GetComponentsInChildren<TutorialHLArrow>().Any(a => a.hlType == eHighlightType.ENEMY_UNIT
+                    && End(a, "toHighlight") == Squad.allInstances.Single(q => q.team == 1).gameObject), 2f, "the arrow at the enemy");
                 Dismiss("The enemy is attacking us!");
                 Assert.Equal(1, Squad.allInstances.Count(q => q.team == 1));
                 Dismiss("More enemies!");

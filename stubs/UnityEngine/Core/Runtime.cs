@@ -74,8 +74,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get { return 1334; } }
-		public static int height { get { return 750; } }
+		public static int width { get { return 750; } }
+		public static int height { get { return 1334; } }
 	}
 
 	public static class PlayerPrefs
