@@ -40,7 +40,6 @@ public class UIPlaySound : MonoBehaviour
 
 	public AudioClip audioClip;
 	public Trigger trigger = Trigger.OnClick;
-	public float volume = 1f;
 	public float pitch = 1f;
 
 	void OnClick() { if (trigger == Trigger.OnClick) Play(); }

@@ -22,8 +22,6 @@ public abstract class UITweener : MonoBehaviour
 	float mFactor;
 	float mDirection = 1f;
 
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
 	protected void Update()
 	{
 		float now = ignoreTimeScale ? Time.realtimeSinceStartup : Time.time;

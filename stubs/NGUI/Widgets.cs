@@ -120,7 +120,6 @@ public class UISprite : UIWidget
 
 public class UITexture : UIWidget
 {
-	public Texture mainTexture;
 }
 
 public class UIRoot : MonoBehaviour { }

@@ -9,7 +9,4 @@ public static class Gesture
 
 	// A finger lifted at a screen position.
 	public static void RaiseTouchUp(Vector2 pos) { if (onTouchUpE != null) onTouchUpE(pos); }
-
-	// The mouse button released at a screen position.
-	public static void RaiseMouse1Up(Vector2 pos) { if (onMouse1UpE != null) onMouse1UpE(pos); }
 }

@@ -61,10 +61,7 @@ public class JSONObject
 	public float n { get { return (float)num; } }
 	public bool IsNumber { get { return type == Type.NUMBER; } }
 	public bool IsString { get { return type == Type.STRING; } }
-	public bool IsNull { get { return type == Type.NULL; } }
-	public bool IsObject { get { return type == Type.OBJECT; } }
 	public bool IsArray { get { return type == Type.ARRAY; } }
-	public bool IsBool { get { return type == Type.BOOL; } }
 	public bool isContainer { get { return type == Type.OBJECT || type == Type.ARRAY; } }
 	public int Count { get { return list.Count; } }
 
@@ -162,16 +159,7 @@ public class JSONObject
 
 	public void AddField(string key, string value) { AddField(key, StringNode(value)); }
 	public void AddField(string key, int value) { AddField(key, Number(value, value.ToString(CultureInfo.InvariantCulture))); }
-	public void AddField(string key, float value) { AddField(key, Number(value, FloatText(value))); }
 	public void AddField(string key, bool value) { AddField(key, new JSONObject(Type.BOOL) { b = value }); }
-
-	static string FloatText(float f)
-	{
-		if (float.IsNaN(f) || float.IsInfinity(f)) return "0";
-		return f.ToString("R", CultureInfo.InvariantCulture);
-	}
-
-	public string Print() { return ToString(); }
 
 	public override string ToString()
 	{

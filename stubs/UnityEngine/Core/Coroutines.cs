@@ -166,11 +166,6 @@ namespace UnityEngine
 		{
 			foreach (Entry e in s_All) if (e.target == (object)target && (name == null || e.name == name)) e.dead = true;
 		}
-		internal static bool IsInvoking(MonoBehaviour target, string name)
-		{
-			foreach (Entry e in s_All) if (!e.dead && e.target == (object)target && (name == null || e.name == name)) return true;
-			return false;
-		}
 		internal static void Run()
 		{
 			int n = s_All.Count;

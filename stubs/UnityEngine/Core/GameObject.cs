@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.GameObject (see README).
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -36,7 +35,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool CompareTag(string tag) { return this.tag == tag; }
 		public bool activeSelf { get { return m_ActiveSelf; } }
 		public bool activeInHierarchy
 		{
@@ -46,7 +44,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public Scene scene { get { return isAsset ? default(Scene) : SceneManager.GetActiveScene(); } }
 
 		public void SetActive(bool value)
 		{
@@ -80,17 +77,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type)
-		{
-			for (int i = 0; i < m_Components.Count; i++) if (m_Components[i].GetType().Name == type) return m_Components[i];
-			return null;
-		}
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> r = new List<Component>();
-			foreach (Component c in m_Components) if (type.IsInstanceOfType(c)) r.Add(c);
-			return r.ToArray();
-		}
 		public T[] GetComponents<T>()
 		{
 			List<T> r = new List<T>();
@@ -121,28 +107,11 @@ namespace UnityEngine
 			CollectInChildren(includeInactive, r, true);
 			return r.Count > 0 ? r[0] : default(T);
 		}
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			foreach (Component c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			List<T> r = new List<T>();
 			CollectInChildren(includeInactive, r, false);
-			return r.ToArray();
-		}
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			CollectInChildren(includeInactive, results, false);
-		}
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			List<Component> r = new List<Component>();
-			foreach (Component c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) r.Add(c);
 			return r.ToArray();
 		}
 		public T GetComponentInParent<T>()
@@ -154,31 +123,13 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-				if (t.m_GameObject.activeInHierarchy) { Component c = t.m_GameObject.GetComponent(type); if (c != null) return c; }
-			return null;
-		}
 
 		// Messages
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool got = Messages.SendToObject(this, methodName, value);
 			if (!got && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool got = false;
-			foreach (Transform t in m_Transform.GetComponentsInChildren<Transform>()) got |= Messages.SendToObject(t.m_GameObject, methodName, parameter);
-			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		// Finding
@@ -201,18 +152,6 @@ namespace UnityEngine
 			}
 			foreach (GameObject go in s_Scene) if (!go.m_Destroyed && go.name == name && go.activeInHierarchy) return go;
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> r = new List<GameObject>();
-			foreach (GameObject go in s_Scene) if (!go.m_Destroyed && go.tag == tag && go.activeInHierarchy) r.Add(go);
-			return r.ToArray();
 		}
 	}
 }

@@ -17,20 +17,11 @@ namespace UnityEngine
 			Application.RaiseLog(text, type);
 		}
 		public static void Log(object message) { Write(LogType.Log, Convert.ToString(message)); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Convert.ToString(message)); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, Convert.ToString(message)); }
 		public static void LogError(object message, object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
 	}
 
 	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
@@ -51,7 +42,6 @@ namespace UnityEngine
 		// The last URL opened (nothing is opened here): for the start and the tests to see.
 		public static string lastOpenedURL { get; private set; }
 		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
-		public static void Quit() { EngineLoop.quitRequested = true; }
 	}
 
 	public static class SystemInfo
@@ -83,15 +73,9 @@ namespace UnityEngine
 		static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
 		static T Get<T>(string key, T defaultValue) { object v; return s_Values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue; }
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
-		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { s_Values[key] = value; }
-		public static void SetFloat(string key, float value) { s_Values[key] = value; }
-		public static void SetString(string key, string value) { s_Values[key] = value; }
 		public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { s_Values.Remove(key); }
-		public static void DeleteAll() { s_Values.Clear(); }
-		public static void Save() { }
 	}
 
 	public struct LayerMask
@@ -102,18 +86,7 @@ namespace UnityEngine
 			s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast"; s_Names[4] = "Water"; s_Names[5] = "UI";
 			s_Names[8] = "NGUI"; s_Names[9] = "Character"; s_Names[10] = "Obstacle"; s_Names[11] = "Ground"; s_Names[12] = "GroundDocks"; s_Names[13] = "Navigation";
 		}
-		int m_Mask;
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 		public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : ""; }
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-			return mask;
-		}
 	}
 }
 

@@ -12,8 +12,6 @@ namespace UnityEngine.SceneManagement
 		internal string m_Name;
 		internal int m_Index;
 		public string name { get { return m_Name; } }
-		public int buildIndex { get { return m_Index; } }
-		public bool IsValid() { return m_Name != null; }
 	}
 
 	public static class SceneManager

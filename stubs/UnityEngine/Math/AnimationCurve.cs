@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public float time, value, inTangent, outTangent;
 
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
@@ -33,21 +32,6 @@ namespace UnityEngine
                 m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-        public int length => m_Keys.Count;
-        public Keyframe this[int index] => m_Keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Count; i++)
-            {
-                if (m_Keys[i].time == key.time) return -1;
-                if (m_Keys[i].time > key.time) { m_Keys.Insert(i, key); return i; }
-            }
-            m_Keys.Add(key);
-            return m_Keys.Count - 1;
-        }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
 
         public float Evaluate(float time)
         {
@@ -71,7 +55,5 @@ namespace UnityEngine
             float t = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
     }
 }

@@ -10,35 +10,23 @@ namespace UnityEngine
     {
         public string text = "";
         public Texture image;
-        public string tooltip = "";
 
         public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
-        public GUIContent(Texture image) { this.image = image; }
         public static GUIContent none => new GUIContent("");
     }
 
     public class GUIStyleState
     {
         public Color textColor = Color.black;
-        public Texture2D background;
     }
 
     public class GUIStyle
     {
         public GUIStyleState normal = new GUIStyleState();
         public int fontSize;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
-        public bool wordWrap;
-        public Font font;
 
         public GUIStyle() { }
-        public GUIStyle(GUIStyle other)
-        {
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-            fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap; font = other.font;
-        }
 
         // No font is rasterised: a glyph is taken as 0.55 em wide and a line as 1.2 em high.
         public Vector2 CalcSize(GUIContent content)
@@ -56,9 +44,6 @@ namespace UnityEngine
     public class GUISkin : Object
     {
         public GUIStyle label = new GUIStyle { normal = { textColor = Color.white } };
-        public GUIStyle box = new GUIStyle { normal = { textColor = Color.white }, alignment = TextAnchor.UpperCenter };
-        public GUIStyle button = new GUIStyle { normal = { textColor = Color.white }, alignment = TextAnchor.MiddleCenter };
-        public Font font;
     }
 
     public static class GUI
@@ -105,7 +90,6 @@ namespace UnityEngine
             lastLabelRect = position;
             drawCount++;
         }
-        public static void Box(Rect position, string text) => Box(position, new GUIContent(text));
         public static void Box(Rect position, GUIContent content) => drawCount++;
         public static void DrawTexture(Rect position, Texture image) => drawCount++;
     }
@@ -116,11 +100,6 @@ namespace UnityEngine
         {
             Vector3 p = pivotPoint;
             GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Rotate(Quaternion.Euler(0f, 0f, angle)) * Matrix4x4.Translate(-p) * GUI.matrix;
-        }
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-        {
-            Vector3 p = pivotPoint;
-            GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Scale(new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.Translate(-p) * GUI.matrix;
         }
     }
 }

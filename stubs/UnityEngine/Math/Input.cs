@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input, KeyCode, Touch and TouchPhase (see README): state set by the start and tests.
+// Stand-in for UnityEngine.Input, KeyCode and Touch (see README): state set by the start and tests.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,15 +14,9 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -60,23 +54,10 @@ namespace UnityEngine
             s.held = down;
             if (down) s.downPending = true; else s.upPending = true;
         }
-        public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
-        public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
-        public static void SetTouches(params Touch[] touches) => s_Touches = touches ?? new Touch[0];
 
         public static bool GetKey(KeyCode key) => State(key).held;
         public static bool GetKeyDown(KeyCode key) => State(key).downFrame == Time.frameCount;
-        public static bool GetKeyUp(KeyCode key) => State(key).upFrame == Time.frameCount;
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
 
         public static Vector3 mousePosition { get; set; }
-        public static int touchCount => s_Touches.Length;
-        public static Touch[] touches => (Touch[])s_Touches.Clone();
-        public static Touch GetTouch(int index) => s_Touches[index];
-        public static bool touchSupported => true;
-        public static bool multiTouchEnabled { get; set; } = true;
     }
 }

@@ -42,14 +42,10 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-        public bool isIdentity => this == identity;
 
         public Vector4 GetColumn(int c) => new Vector4(this[0, c], this[1, c], this[2, c], this[3, c]);
-        public Vector4 GetRow(int r) => new Vector4(this[r, 0], this[r, 1], this[r, 2], this[r, 3]);
         public void SetColumn(int c, Vector4 v) { this[0, c] = v.x; this[1, c] = v.y; this[2, c] = v.z; this[3, c] = v.w; }
-        public void SetRow(int r, Vector4 v) { this[r, 0] = v.x; this[r, 1] = v.y; this[r, 2] = v.z; this[r, 3] = v.w; }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -60,29 +56,7 @@ namespace UnityEngine
             return m;
         }
 
-        public static Vector4 operator *(Matrix4x4 a, Vector4 v) => new Vector4(
-            a.m00 * v.x + a.m01 * v.y + a.m02 * v.z + a.m03 * v.w,
-            a.m10 * v.x + a.m11 * v.y + a.m12 * v.z + a.m13 * v.w,
-            a.m20 * v.x + a.m21 * v.y + a.m22 * v.z + a.m23 * v.w,
-            a.m30 * v.x + a.m31 * v.y + a.m32 * v.z + a.m33 * v.w);
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
-            float w = r.w == 0f ? 1f : 1f / r.w;
-            return new Vector3(r.x * w, r.y * w, r.z * w);
-        }
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z,
-            m10 * v.x + m11 * v.y + m12 * v.z,
-            m20 * v.x + m21 * v.y + m22 * v.z);
-
         public static Matrix4x4 Translate(Vector3 v) { var m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
-        public static Matrix4x4 Scale(Vector3 v) { var m = identity; m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; return m; }
         public static Matrix4x4 Rotate(Quaternion q)
         {
             var m = identity;
@@ -100,76 +74,7 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z; m.m33 = 1f;
             return m;
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
 
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            var m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = -(zFar + zNear) / (zFar - zNear);
-            m.m23 = -2f * zFar * zNear / (zFar - zNear);
-            m.m32 = -1f;
-            return m;
-        }
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            var m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var m = new Matrix4x4();
-                for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) m[r, c] = this[c, r];
-                return m;
-            }
-        }
-
-        // Gauss-Jordan with partial pivoting; a singular matrix gives zero.
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                var a = new double[4, 8];
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++) a[r, c] = this[r, c];
-                    a[r, 4 + r] = 1.0;
-                }
-                for (int c = 0; c < 4; c++)
-                {
-                    int p = c;
-                    for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[p, c])) p = r;
-                    if (Math.Abs(a[p, c]) < 1e-12) return zero;
-                    if (p != c) for (int k = 0; k < 8; k++) { double t = a[c, k]; a[c, k] = a[p, k]; a[p, k] = t; }
-                    double d = a[c, c];
-                    for (int k = 0; k < 8; k++) a[c, k] /= d;
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r == c) continue;
-                        double f = a[r, c];
-                        if (f != 0.0) for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k];
-                    }
-                }
-                var m = new Matrix4x4();
-                for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) m[r, c] = (float)a[r, 4 + c];
-                return m;
-            }
-        }
-        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
-
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
         public bool Equals(Matrix4x4 o)
         {
             for (int i = 0; i < 16; i++) if (this[i] != o[i]) return false;

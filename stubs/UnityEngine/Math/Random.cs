@@ -24,23 +24,5 @@ namespace UnityEngine
             return max + 1 + (int)(s_Rng.NextDouble() * ((long)min - max));
         }
         public static float Range(float min, float max) => min + (max - min) * value;
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = value * 2f * Mathf.PI, r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-            }
-        }
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z);
-            }
-        }
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.Networking
 	{
 		public int connectionId = -1;
 		public int hostId = -1;
-		public string address = "localhost";
 		public bool isReady;
 		readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
 		readonly Dictionary<short, NetworkMessageDelegate> m_Handlers;
@@ -108,8 +107,6 @@ namespace UnityEngine.Networking
 		public Dictionary<short, NetworkMessageDelegate> handlers { get { return m_Handlers; } }
 
 		public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
-		public void UnregisterHandler(short msgType) { m_Handlers.Remove(msgType); }
-		public bool Send(short msgType, MessageBase msg) { return isConnected && m_Connection.Send(msgType, msg); }
 
 		// The connection is in-process: nothing travels, so the round trip takes no time.
 		public int GetRTT() { return 0; }

@@ -15,7 +15,6 @@ namespace UnityEngine.Networking
 
 		public NetworkInstanceId netId { get { return m_NetId; } }
 		public bool isServer { get { return m_IsServer && NetworkServer.active; } }
-		public bool isClient { get { return m_IsClient; } }
 		public bool isLocalPlayer { get { return m_IsLocalPlayer; } }
 		public bool hasAuthority { get { return m_HasAuthority; } }
 		public bool localPlayerAuthority { get { return m_LocalPlayerAuthority; } set { m_LocalPlayerAuthority = value; } }
@@ -94,7 +93,6 @@ namespace UnityEngine.Networking
 
 		NetworkIdentity view { get { return GetComponent<NetworkIdentity>(); } }
 		public bool isServer { get { NetworkIdentity v = view; return v != null && v.isServer; } }
-		public bool isClient { get { NetworkIdentity v = view; return v != null && v.isClient; } }
 		public bool isLocalPlayer { get { NetworkIdentity v = view; return v != null && v.isLocalPlayer; } }
 		public bool hasAuthority { get { NetworkIdentity v = view; return v != null && v.hasAuthority; } }
 		public bool localPlayerAuthority { get { NetworkIdentity v = view; return v != null && v.localPlayerAuthority; } }
@@ -113,7 +111,6 @@ namespace UnityEngine.Networking
 		protected uint syncVarDirtyBits { get { return m_SyncVarDirtyBits; } }
 		protected bool syncVarHookGuard { get { return m_SyncVarGuard; } set { m_SyncVarGuard = value; } }
 		public void SetDirtyBit(uint dirtyBit) { m_SyncVarDirtyBits |= dirtyBit; }
-		public void ClearAllDirtyBits() { m_SyncVarDirtyBits = 0; }
 
 		protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
 		{

@@ -201,11 +201,6 @@ namespace UnityEngine.Networking
 			lobby.CheckReadyToBegin();
 		}
 
-		public void RemovePlayer()
-		{
-			if (isLocalPlayer && !m_ReadyToBegin) ClientScene.RemovePlayer(playerControllerId);
-		}
-
 		public virtual void OnClientEnterLobby() { }
 		public virtual void OnClientExitLobby() { }
 		public virtual void OnClientReady(bool readyState) { }

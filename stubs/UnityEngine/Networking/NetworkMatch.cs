@@ -16,7 +16,6 @@ namespace UnityEngine.Networking.Types
 	{
 		public byte[] array;
 		public NetworkAccessToken() { array = new byte[64]; }
-		public NetworkAccessToken(byte[] array) { this.array = array; }
 		public NetworkAccessToken(string strArray) { array = string.IsNullOrEmpty(strArray) ? new byte[64] : Convert.FromBase64String(strArray); }
 		public string GetByteString() { return Convert.ToBase64String(array); }
 	}
@@ -64,7 +63,6 @@ namespace UnityEngine.Networking.Match
 		public bool advertise;
 		public string password = "";
 		public string publicAddress;
-		public string privateAddress;
 		public int eloScore;
 		public bool isPrivate;
 		public Dictionary<string, long> matchAttributes;
@@ -84,7 +82,6 @@ namespace UnityEngine.Networking.Match
 	{
 		public NetworkID networkId;
 		public string password = "";
-		public int eloScore;
 	}
 
 	public class JoinMatchResponse : BasicResponse

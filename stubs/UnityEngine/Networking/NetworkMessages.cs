@@ -32,14 +32,11 @@ namespace UnityEngine.Networking
 		readonly uint m_Value;
 		public NetworkInstanceId(uint value) { m_Value = value; }
 		public uint Value { get { return m_Value; } }
-		public bool IsEmpty() { return m_Value == 0; }
 		public static readonly NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
 		public static readonly NetworkInstanceId Zero = new NetworkInstanceId(0);
 		public bool Equals(NetworkInstanceId other) { return m_Value == other.m_Value; }
 		public override bool Equals(object obj) { return obj is NetworkInstanceId && Equals((NetworkInstanceId)obj); }
 		public override int GetHashCode() { return (int)m_Value; }
-		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.m_Value == b.m_Value; }
-		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.m_Value != b.m_Value; }
 		public override string ToString() { return m_Value.ToString(); }
 	}
 
@@ -52,7 +49,6 @@ namespace UnityEngine.Networking
 		public const short AddPlayer = 37;
 		public const short RemovePlayer = 38;
 		public const short Scene = 39;
-		public const short Highest = 47;
 	}
 
 	public class NetworkWriter
@@ -60,7 +56,6 @@ namespace UnityEngine.Networking
 		byte[] m_Buffer = new byte[64];
 		int m_Pos;
 
-		public short Position { get { return (short)m_Pos; } }
 		public byte[] ToArray() { byte[] r = new byte[m_Pos]; Array.Copy(m_Buffer, r, m_Pos); return r; }
 
 		Span<byte> Grow(int n)
@@ -101,8 +96,6 @@ namespace UnityEngine.Networking
 
 		public NetworkReader(byte[] buffer) { m_Buffer = buffer ?? new byte[0]; }
 		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
-
-		public uint Position { get { return (uint)m_Pos; } }
 
 		ReadOnlySpan<byte> Take(int n)
 		{

@@ -27,7 +27,6 @@ namespace UnityEngine.Networking
 		}
 
 		public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) { s_Handlers[msgType] = handler; }
-		public static void UnregisterHandler(short msgType) { s_Handlers.Remove(msgType); }
 
 		// The host's own client joins on connection 0; objects spawned before it start on the client now.
 		internal static NetworkConnection AddLocalClient(NetworkClient client)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's asset types (Texture, Texture2D, Sprite, Material, Shader, AudioClip, AnimationClip, Font, TextAsset, RuntimeAnimatorController): art placeholders (see README).
+// Stand-in for UnityEngine's asset types (Texture, Texture2D, Sprite, Material, Shader, AudioClip, AnimationClip, Font, TextAsset): art placeholders (see README).
 using System.Collections.Generic;
 using System.Text;
 
@@ -31,7 +31,6 @@ namespace UnityEngine
             if (m_Pixels == null) m_Pixels = new Color[width * height];
             m_Pixels[y * width + x] = c;
         }
-        public Color GetPixel(int x, int y) => m_Pixels != null && x >= 0 && y >= 0 && x < width && y < height ? m_Pixels[y * width + x] : Color.clear;
         public void Apply() { }
     }
 
@@ -46,25 +45,16 @@ namespace UnityEngine
         static readonly HashSet<string> s_Keywords = new HashSet<string>();
 
         static Shader() { EngineLoop.onReset += () => s_Keywords.Clear(); }
-        public static Shader Find(string name) => new Shader { name = name };
         public static void EnableKeyword(string keyword) => s_Keywords.Add(keyword);
         public static void DisableKeyword(string keyword) => s_Keywords.Remove(keyword);
-        public static bool IsKeywordEnabled(string keyword) => s_Keywords.Contains(keyword);
     }
 
     public class Material : Object
     {
         public Shader shader;
-        public Texture mainTexture;
         public Color color = Color.white;
-        public int renderQueue = -1;
 
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source)
-        {
-            shader = source.shader; mainTexture = source.mainTexture; color = source.color; renderQueue = source.renderQueue;
-            name = source.name;
-        }
     }
 
     public class AudioClip : Object
@@ -74,22 +64,17 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float length { get; internal set; }
     }
 
     public class Font : Object { }
-
-    public class RuntimeAnimatorController : Object { }
 
     public class TextAsset : Object
     {
         readonly byte[] m_Bytes;
 
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
         public string text => Encoding.UTF8.GetString(m_Bytes);
-        public byte[] bytes => m_Bytes;
         public override string ToString() => text;
     }
 }

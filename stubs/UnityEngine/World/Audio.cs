@@ -10,13 +10,10 @@ namespace UnityEngine
 		public AudioClip clip;
 		public bool loop;
 		public bool playOnAwake = true;
-		public bool mute;
-		public float volume = 1f;
 		public float pitch = 1f;
 		public float spatialBlend;
 		public float dopplerLevel = 1f;
 		public float spread;
-		public float minDistance = 1f;
 		public float maxDistance = 500f;
 		public AudioRolloffMode rolloffMode;
 		public Audio.AudioMixerGroup outputAudioMixerGroup;

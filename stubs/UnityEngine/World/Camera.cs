@@ -7,11 +7,8 @@ namespace UnityEngine
 	{
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public float depth;
-		public int cullingMask = -1;
 		public int eventMask = -1;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		float m_Aspect = -1f;

@@ -9,9 +9,6 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
-		public Collider collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 	}
 
 	public class Collision
@@ -19,15 +16,11 @@ namespace UnityEngine
 		internal Collision(Collider other, Vector3 relativeVelocity) { collider = other; this.relativeVelocity = relativeVelocity; }
 		public Collider collider { get; private set; }
 		public Vector3 relativeVelocity { get; private set; }
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 	}
 
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int AllLayers = -1;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		// Pairs of colliders that overlapped at the last step, with whether the pair is a trigger pair.
@@ -53,27 +46,6 @@ namespace UnityEngine
 				if (!found || h.distance < hitInfo.distance) { hitInfo = h; found = true; }
 			}
 			return found;
-		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-		}
-
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit h;
-			return Raycast(ray, out h, maxDistance, layerMask);
-		}
-
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			var hits = new List<RaycastHit>();
-			foreach (Collider c in ActiveColliders()) {
-				RaycastHit h;
-				if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out h, maxDistance)) hits.Add(h);
-			}
-			return hits.ToArray();
 		}
 
 		// Called by EngineLoop.Step once a frame after the FixedUpdate messages.

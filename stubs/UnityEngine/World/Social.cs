@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Social and the SocialPlatforms user types: one local user kept in memory (see README).
-using System;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -8,7 +7,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		string userName { get; }
 		string id { get; }
-		bool isFriend { get; }
 		Texture2D image { get; }
 	}
 
@@ -17,25 +15,16 @@ namespace UnityEngine.SocialPlatforms
 		bool authenticated { get; }
 		bool underage { get; }
 		IUserProfile[] friends { get; }
-		void Authenticate(Action<bool> callback);
 	}
 
 	internal class LocalUser : ILocalUser
 	{
 		public string userName { get; set; } = "";
 		public string id { get; set; } = "0";
-		public bool isFriend { get { return false; } }
 		public Texture2D image { get; set; }
 		public bool authenticated { get; set; }
 		public bool underage { get; set; }
 		public IUserProfile[] friends { get; set; } = new IUserProfile[0];
-
-		// The in-memory platform accepts the local user at once.
-		public void Authenticate(Action<bool> callback)
-		{
-			authenticated = true;
-			if (callback != null) callback(true);
-		}
 	}
 }
 

@@ -9,7 +9,6 @@ namespace UnityEngine.Experimental.Networking
 	public class DownloadHandler : IDisposable
 	{
 		internal byte[] m_Data;
-		public byte[] data { get { return m_Data; } }
 		public string text { get { return m_Data != null ? Encoding.UTF8.GetString(m_Data) : null; } }
 		public void Dispose() { }
 	}
@@ -46,7 +45,6 @@ namespace UnityEngine.Experimental.Networking
 		public string url { get; set; }
 		public string method { get; set; }
 		public int timeout { get; set; }
-		public bool chunkedTransfer { get; set; }
 		public DownloadHandler downloadHandler { get; set; }
 		public UploadHandler uploadHandler { get; set; }
 
@@ -68,15 +66,10 @@ namespace UnityEngine.Experimental.Networking
 			return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), uploadHandler = up };
 		}
 
-		public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
-
 		WebResult Result { get { return m_Result; } }
-		public bool isDone { get { return Result != null; } }
-		public long responseCode { get { return Result != null ? Result.code : -1; } }
 		public string error { get { return Result != null ? Result.error : null; } }
 		public bool isNetworkError { get { return Result != null && Result.error != null && Result.code == 0; } }
 		public bool isError { get { return isNetworkError; } }
-		public bool isHttpError { get { return responseCode >= 400; } }
 
 		public UnityWebRequestAsyncOperation Send()
 		{
@@ -93,8 +86,6 @@ namespace UnityEngine.Experimental.Networking
 			}, TaskContinuationOptions.ExecuteSynchronously));
 			return m_Operation;
 		}
-
-		public UnityWebRequestAsyncOperation SendWebRequest() { return Send(); }
 
 		public void Dispose() { }
 	}

@@ -1,32 +1,18 @@
-// Stand-in for Renderer, MeshRenderer, ParticleSystem, Animator and Animation: they keep state and draw nothing (see README).
+// Stand-in for ParticleSystem, Animator and Animation: they keep state and draw nothing (see README).
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Renderer : Component
-	{
-		public bool enabled = true;
-		public Material sharedMaterial;
-		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-	}
-
-	public class MeshRenderer : Renderer { }
-
 	public class ParticleSystem : Component
 	{
 		public bool playOnAwake = true;
 		bool m_Playing;
 		int m_Emitted;
 
-		public bool isPlaying { get { return m_Playing; } }
-		public int particleCount { get { return m_Emitted; } }
-
 		void Awake() { if (playOnAwake) m_Playing = true; }
 
 		public void Play() { m_Playing = true; }
-		public void Stop() { m_Playing = false; m_Emitted = 0; }
 		public void Emit(int count) { m_Emitted += count; }
 	}
 
@@ -35,25 +21,17 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		internal string m_Name;
-		public bool IsName(string name) { return m_Name == name; }
 		// States are not written (no controller), so no state carries a tag.
 		public bool IsTag(string tag) { return false; }
 	}
 
 	public class Animator : Behaviour
 	{
-		public float speed = 1f;
 		readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
 		string m_State;
 
 		public void SetInteger(string name, int value) { m_Params[name] = value; }
-		public int GetInteger(string name) { object v; return m_Params.TryGetValue(name, out v) && v is int ? (int)v : 0; }
-		public void SetBool(string name, bool value) { m_Params[name] = value; }
-		public bool GetBool(string name) { object v; return m_Params.TryGetValue(name, out v) && v is bool && (bool)v; }
-		public void SetFloat(string name, float value) { m_Params[name] = value; }
-		public float GetFloat(string name) { object v; return m_Params.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
 		public void SetTrigger(string name) { m_Params[name] = true; }
-		public void ResetTrigger(string name) { m_Params.Remove(name); }
 		public void Play(string stateName, int layer = -1) { m_State = stateName; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { m_Name = m_State }; }
 
@@ -70,7 +48,6 @@ namespace UnityEngine
 	{
 		public string name;
 		public AnimationClip clip;
-		public float speed = 1f;
 	}
 
 	public class Animation : Behaviour, IEnumerable
@@ -78,15 +55,12 @@ namespace UnityEngine
 		readonly List<AnimationState> m_States = new List<AnimationState>();
 		string m_Playing;
 
-		public bool isPlaying { get { return m_Playing != null; } }
 		public AnimationState this[string name] { get { return m_States.Find(s => s.name == name); } }
 
-		public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); m_States.Add(new AnimationState { name = newName, clip = clip }); }
 		public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s != null ? s.clip : null; }
 		public void RemoveClip(string clipName) { m_States.RemoveAll(s => s.name == clipName); if (m_Playing == clipName) m_Playing = null; }
 		public bool Play(string animation) { if (this[animation] == null) return false; m_Playing = animation; return true; }
 		public void CrossFade(string animation) { Play(animation); }
-		public bool IsPlaying(string name) { return m_Playing == name; }
 		public void Stop() { m_Playing = null; }
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(m_States).GetEnumerator(); }
 	}

@@ -85,7 +85,6 @@ namespace UnityEngine
 		readonly Dictionary<string, string> m_Headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
 
 		public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 		public Dictionary<string, string> headers { get { return m_Headers; } }
 
 		public byte[] data
