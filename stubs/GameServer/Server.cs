@@ -228,7 +228,7 @@ namespace GameServer
 
         (int, string) Update(Player p, JsonObject body)
         {
-            var b = body["bundle"] as JsonObject ?? body;
+            var b = body["bundle"] as JsonObject;
             if (b["name"] != null) p.Name = b["name"].ToString();
             p.Score = Int(b["score"], p.Score);
             p.Xp = Int(b["xp"], p.Xp);
@@ -258,7 +258,7 @@ namespace GameServer
         {
             var target = p.Units.Find(u => u.Id == body["enhance"]?.ToString());
             if (target == null) return (200, Msg("Unit to enhance does not belong to the player"));
-            var ids = body["destroy"] is JsonArray a ? a.Select(n => n?.ToString()).ToList() : (body["destroy"]?.ToString() ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
+            var ids = body["destroy"] is JsonArray a ? a.Select(n => n?.ToString()).ToList() : new List<string>();
             if (ids.Count == 0) return (200, Msg("No units to fuse"));
             var fused = new List<Unit>();
             foreach (var id in ids.Distinct())
@@ -362,21 +362,7 @@ namespace GameServer
 
         static JsonObject ReadBody(HttpListenerRequest req, string body)
         {
-            string type = req.ContentType ?? "";
             var o = new JsonObject();
-            if (type.Contains("multipart/form-data"))
-            {
-                string boundary = "--" + type.Split("boundary=")[1].Trim('"');
-                foreach (var part in body.Split(boundary))
-                {
-                    int split = part.IndexOf("\r\n\r\n");
-                    int name = part.IndexOf("name=\"");
-                    if (split < 0 || name < 0 || name > split) continue;
-                    name += 6;
-                    o[part.Substring(name, part.IndexOf('"', name) - name)] = part.Substring(split + 4).TrimEnd('\r', '\n');
-                }
-                return o;
-            }
             if (body.TrimStart().StartsWith('{'))
             {
                 try { if (JsonNode.Parse(body) is JsonObject j) return j; }
