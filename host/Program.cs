@@ -13,8 +13,7 @@ public static class Program {
         Boot();
         EngineLoop.Run(seconds);
 
-        Debug.Log(string.Format(CultureInfo.InvariantCulture, "Stopped after {0:0.0} s of game time{1}",
-            Time.time, EngineLoop.quitRequested ? " (Application.Quit)" : ""));
+        Debug.Log(string.Format(CultureInfo.InvariantCulture, "Stopped after {0:0.0} s of game time", Time.time));
         TutorialUI tutorialUI = UnityEngine.Object.FindObjectOfType<TutorialUI>();
         Debug.Log("Panel: " + GUIManager.CurrentPanel
             + "; match started: " + (MatchManager.instance != null && MatchManager.instance.matchStarted)

@@ -28,7 +28,6 @@ namespace UnityEngine
 	public static class EngineLoop
 	{
 		public const float FrameTime = 1f / 60f;
-		public static bool quitRequested;
 		public static event Action onReset;
 
 		static readonly List<Task> s_Requests = new List<Task>();
@@ -119,7 +118,7 @@ namespace UnityEngine
 		public static void Run(float seconds)
 		{
 			int frames = (int)Math.Round(seconds / FrameTime);
-			for (int i = 0; i < frames && !quitRequested; i++) Step();
+			for (int i = 0; i < frames; i++) Step();
 		}
 
 		public static bool RunUntil(Func<bool> cond, float maxSeconds)
@@ -156,7 +155,6 @@ namespace UnityEngine
 			s_PendingDestroy.Clear();
 			s_FixedAccum = 0;
 			Time.Reset();
-			quitRequested = false;
 			SceneManagement.SceneManager.Reset();
 			if (onReset != null) onReset();
 		}

@@ -28,6 +28,13 @@ namespace UnityEngine
 
 		public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
+		public bool SetDestination(Vector3 target)
+		{
+			m_Destination = target;
+			m_HasPath = true;
+			return true;
+		}
+
 		public void ResetPath() { m_HasPath = false; m_Velocity = Vector3.zero; }
 
 		public bool Warp(Vector3 newPosition)
