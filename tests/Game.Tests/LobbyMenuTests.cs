@@ -126,7 +126,6 @@ namespace Game.Tests
             {
                 game.ServerUpdatePlayer("\"name\":\"Veteran\",\"score\":5000", "another-device");
                 Assert.True(UICamera.Click(Gui("MainMenu/LeaderboardButton")));
-                Leaderboard board = Gui("MainMenu/Leaderboard").GetComponent<Leaderboard>();
                 GameHarness.Until(() => !Gui("MainMenu/Leaderboard/Loading").activeSelf, 10f, "the top list");
 
                 // The other player leads; rows with no player stay empty.

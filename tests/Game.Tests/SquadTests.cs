@@ -151,11 +151,12 @@ namespace Game.Tests
         {
             using (var game = TutorialMatch())
             {
-                // The tank faces east; the enemy stands ahead and to its right.
+                // The tank faces east; the enemy holds his ground ahead and to its right.
                 MatchManager.instance.SpawnBotAt(0, CharacterManager.CharacterTypes.M4_SHERMAN, 1, 1, new Vector3(-20, 0, -20), new Vector3(-20, 0, -20));
                 Squad tank = Squad.allInstances.Last();
                 MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, new Vector3(-5, 0, -28), new Vector3(-5, 0, -28));
                 Squad enemy = Squad.allInstances.Last();
+                Object.Destroy(enemy.GetComponent<BotAI>());
 
                 GameHarness.Until(() => tank.shootAI.canShootTarget, 10f, "the turret on its target");
                 Transform turret = tank.characters[0].GetComponent<TankTurretAI>().turretBone;
