@@ -138,7 +138,10 @@ public class BotAI : NGNetworkBehaviour
 			// For the tutorial situation
 			// We want the Bot to remain idle until the player press attack
 			if(!MatchManager.instance.matchStarted)
+			{
 				yield return m_ThinkWait;
+				continue;
+			}
 
 			// Wait for the Bot to be idle
 			if(IsBotIdle())

@@ -72,6 +72,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABotStaysIdleWhileTheMatchIsNotRunning()
+        {
+            using (CampaignMatch())
+            {
+                MatchManager.instance.NetworkmatchStarted = false; // as before the start
+                var at = new Vector3(40, 0, 20);
+                MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, at, at);
+                Squad bot = Squad.allInstances.Last();
+                EngineLoop.Run(5f);
+                Assert.True(ToolKit.Distance2D(bot.GetComponent<SquadMovement>().wantedPosition, ManPower2) > 10f, "no order to the nearest point");
+            }
+        }
+
+        [Fact]
         public void PointsHeldAloneAreCapturedTheFlagDrainsTheEnemyAndZeroPointsEndsTheMatch()
         {
             using (CampaignMatch())
