@@ -301,8 +301,9 @@ public partial class NGNetworkManager : NetworkLobbyManager
         if (timeoutCoroutine != null)
             StopCoroutine(timeoutCoroutine);
 
-        // Requires MatchManager.instance to exist; called on every way out of a game.
-        MatchManager.instance.CalculateScores();
+        // Scores only a match whose MatchManager was spawned; called on every way out of a game.
+        if (MatchManager.instance)
+            MatchManager.instance.CalculateScores();
 
         backDelegate = null;
     }
@@ -323,14 +324,16 @@ public partial class NGNetworkManager : NetworkLobbyManager
             StopMatchMaker();
         }
         StopClient();
-        MatchManager.instance.CalculateScores();
+        if (MatchManager.instance)
+            MatchManager.instance.CalculateScores();
         backDelegate = null;
     }
 
     public void StopServerClbk()
     {
         StopServer();
-        MatchManager.instance.CalculateScores();
+        if (MatchManager.instance)
+            MatchManager.instance.CalculateScores();
         if (timeoutCoroutine != null)
             StopCoroutine(timeoutCoroutine);
     }

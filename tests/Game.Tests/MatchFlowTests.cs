@@ -61,6 +61,7 @@ namespace Game.Tests
                 Assert.Equal(2, listed.maxSize);
 
                 GameHarness.Until(() => GUIManager.CurrentPanel == GUIManager.Panel.MainMenu, 25f, "the idle timeout");
+                Assert.Null(NGNetworkManager.instance.backDelegate); // the way out ran to its end with no match to score
                 Assert.False(GUIManager.instance.connectingScreen.activeSelf);
                 Assert.False(NetworkServer.active);
                 Assert.Empty(ListedMatches());
