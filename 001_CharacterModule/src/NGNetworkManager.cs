@@ -452,9 +452,9 @@ public partial class NGNetworkManager : NetworkLobbyManager
                 responseStatus = -1;
                 NodeID node = NodeID.Invalid;
                 if(matchMaker == null)  StartMatchMaker();
-                matchMaker.JoinMatch(req, (JoinMatchResponse re) => { OnMatchJoinedOverride(re); node = re.nodeId; });
-                // Waits until the server's join response or a disconnect sets responseStatus;
-                // neither path has a time limit here.
+                matchMaker.JoinMatch(req, (JoinMatchResponse re) => { OnMatchJoinedOverride(re); node = re.nodeId; if (!re.success) SetResponseStatus(0); });
+                // Waits until the server's join response, a disconnect or a failed join sets
+                // responseStatus; none of these paths has a time limit here.
                 while (responseStatus == -1) {
                     yield return null;
                 }

@@ -69,6 +69,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASearchThatFailsToJoinTheListedMatchHostsItsOwn()
+        {
+            using (var game = ReturningPlayer())
+            {
+                // Another player's match is listed, but its host can't be reached from here.
+                var request = new CreateMatchRequest { name = "v" + NGNetworkManager.serverVersion + "--Other", size = 2, advertise = true };
+                new GameObject("OtherHost").AddComponent<NetworkMatch>().CreateMatch(request, null);
+                StartRankedSearch();
+
+                Assert.False(NGNetworkManager.instance.joining);
+                Assert.Equal(GUIManager.Panel.Lobby, GUIManager.CurrentPanel);
+            }
+        }
+
+        [Fact]
         public void CampaignMatchRunningOutOfTimeWithTheLeadIsWonAndItsRewardsSaved()
         {
             using (var game = ReturningPlayer())
