@@ -478,7 +478,7 @@ public class MatchManager : NGNetworkBehaviour
         if (bBot)
             NetworkServer.Spawn(charSpawn);
         else
-            NetworkServer.SpawnWithClientAuthority(charSpawn, connectionToServer);
+            NetworkServer.SpawnWithClientAuthority(charSpawn, Squad.playerInstance.connectionToClient);
 
         squad.CallCmdTeamChange(playerIndex);
         squad.CallCmdIndexChange(playerIndex);
