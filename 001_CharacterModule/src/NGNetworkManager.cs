@@ -607,6 +607,7 @@ public partial class NGNetworkManager : NetworkLobbyManager
         base.OnStartHost();
         backDelegate = new BackButtonDelegate(StopHostClbk);
         SetServerInfo("Hosting", networkAddress);
+        gameSceneLoadedCount = 0;
     }
 
     public void OnMatchJoinedOverride(JoinMatchResponse matchInfo)
