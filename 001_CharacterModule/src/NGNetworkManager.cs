@@ -827,9 +827,9 @@ public partial class NGNetworkManager : NetworkLobbyManager
         if (joining){
             return;
         }
-        // Passes the message to the handler now registered on the client connection for that
-        // message type.
-        client.connection.InvokeHandler(netMsg);
+        // Passes the message to the scene handler saved when this override was registered.
+        if (savedSceneDelegate != null)
+            savedSceneDelegate(netMsg);
     }
 #endregion
 
