@@ -44,10 +44,10 @@ public class TimeLeftUpdater : MonoBehaviour
 
         if (isInTutorial)
         {
-            NGUITools.SetActive(timerLabel.gameObject, false);
+            timerLabel.enabled = false;
             return;
         }
-        NGUITools.SetActive(timerLabel.gameObject, true);
+        timerLabel.enabled = true;
 
         if (MatchManager.instance != null && MatchManager.instance.matchStarted)
         {

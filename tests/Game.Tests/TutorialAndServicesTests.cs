@@ -92,6 +92,7 @@ namespace Game.Tests
             {
                 GameHarness.CreatePlayScene();
                 Show("\"Know thy self, know thy enemy.");
+                UILabel timer = new GameObject("Timer", typeof(UILabel)).AddComponent<TimeLeftUpdater>().GetComponent<UILabel>(); // a timer with its label on its own object
                 UnityEngine.Random.InitState(1); // the game seeds from the clock at boot
                 Assert.False(Gui("InGame/Supply").activeSelf);
                 UICamera.Click(Gui("InGame/Back")); // no way out of the tutorial
@@ -102,6 +103,7 @@ namespace Game.Tests
                 Arrow("InGame/Map/Supply1");
                 Arrow("InGame/Map/Supply2");
                 Assert.True(Gui("InGame/Supply").activeSelf);
+                Assert.False(timer.gameObject.activeInHierarchy && timer.enabled); // hidden during the tutorial
                 Dismiss("These are [FFDB32]SUPPLY[-] points");
                 Dismiss("Let's capture them");
                 Assert.False(UICamera.Click(Gui("TutorialUI"))); // no bubble: taps reach the battlefield
@@ -138,6 +140,8 @@ namespace Game.Tests
                 GameHarness.Until(() => GUIManager.CurrentPanel == GUIManager.Panel.MainMenu, 10f, "the main menu");
                 GameHarness.Until(() => (bool)game.ServerGet("/player")["tutorial_completed"], 10f, "the saved tutorial");
                 Assert.False(TutorialManager.Instance.IsInTutorial());
+                EngineLoop.Step();
+                Assert.True(timer.gameObject.activeSelf && timer.enabled); // hidden for the tutorial only
                 int[] steps = DDNA.RecordedEvents.Where(e => e.Name == "tutorialStep").Select(e => (int)e.Parameters["tutorialStepNumber"]).Where(n => n >= 3).ToArray();
                 Assert.Equal(Enumerable.Range(3, 21), steps);
             }
