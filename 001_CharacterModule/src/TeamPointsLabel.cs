@@ -34,9 +34,9 @@ public class TeamPointsLabel : MonoBehaviour
 
     IEnumerator UpdateLabel()
     {
-        // needInit is set whenever no match is running, so team sides are rechecked at the next
-        // match start.
-        bool needInit = false;
+        // needInit starts set, and is set again whenever no match is running, so team sides are
+        // checked at the first running match seen, also when enabled mid-match.
+        bool needInit = true;
         float poang = 0;
         int pointsToReach = 0;
         while (true)

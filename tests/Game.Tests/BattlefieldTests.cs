@@ -166,6 +166,12 @@ namespace Game.Tests
                 EngineLoop.Step();
                 Assert.Equal(unit.transform.position.x / 25f * 115f, dot.transform.localPosition.x, 1);
                 Assert.Equal(10f / 25f * 115f, dot.transform.localPosition.y, 1);
+
+                // Points shown again mid-match follow the player's side (a joining player's squad is on team 1).
+                Squad.playerInstance.Networkteam = 1;
+                Gui("InGame/Points0").SetActive(false);
+                Gui("InGame/Points0").SetActive(true);
+                Assert.Equal("80", Text("InGame/Points0/Value"));
             }
         }
     }
