@@ -345,6 +345,7 @@ public class MatchManager : NGNetworkBehaviour
             NetworktotalTimeLeft = 0;
             // time ran out
             CallRpcTimeRanOut();
+            NetworkmatchStarted = false;
 
             return;
         }
