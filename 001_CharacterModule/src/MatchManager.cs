@@ -773,7 +773,7 @@ public class MatchManager : NGNetworkBehaviour
 
         if (m_CampaignBattleData != null)
         {
-            int firstWin = (PlayerPrefs.HasKey("Campaign" + m_CampaignBattleData.BattleIndex)) ? 0 : 1;
+            int firstWin = (!playerwins || PlayerPrefs.HasKey("Campaign" + m_CampaignBattleData.BattleIndex)) ? 0 : 1;
             firstCampaignCompletion = firstWin != 0;
 
             campaignName = "Campaign_" + m_CampaignBattleData.BattleIndex.ToString("000000");
