@@ -224,8 +224,9 @@ public class CapturePoint : NGNetworkBehaviour {
 					MatchManager.instance.PointCaptured(this, c.team);
 
 					m_OwnerTeam = c.team;
+					capturers.Clear();
 					// Returns straight after the capture, so the remaining teams are not processed
-					// this step; the capturers list is not cleared here.
+					// this step; the capturers list is cleared, so the capture is reported once.
 					return;
 				}
 			}

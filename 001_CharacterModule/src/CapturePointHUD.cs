@@ -24,7 +24,7 @@ public class CapturePointHUD : MonoBehaviour {
 	}
 	
 	void OnDisable() {
-		StopCoroutine( UpdateStatus() );
+		StopAllCoroutines();
 		if( m_Sprite ) {
 			m_Sprite.color = Color.white;
 		}
@@ -33,6 +33,7 @@ public class CapturePointHUD : MonoBehaviour {
 		}
 		m_Sprite = null;
 		m_Point = null;
+		team = -2;
 	}
 	
 	IEnumerator UpdateStatus () {

@@ -93,6 +93,18 @@ namespace Game.Tests
                 Assert.Equal(blue, Gui("InGame/Map/Supply1").GetComponent<UISprite>().color);
                 Assert.NotEqual(blue, Gui("InGame/Map/Supply2").GetComponent<UISprite>().color);
 
+                // A marker hidden and shown again while the owner stays takes the owner's colour again.
+                GameObject victory = Gui("InGame/Map/Victory");
+                victory.SetActive(false);
+                victory.SetActive(true);
+                EngineLoop.Run(1.5f);
+                Assert.Equal(blue, victory.GetComponent<UISprite>().color);
+
+                // An enemy tank that holds the first supply point takes it while the riflemen still stand there.
+                MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.M4_SHERMAN, 1, 1, ManPower1, ManPower1);
+                Object.Destroy(Squad.allInstances.Last().GetComponent<BotAI>());
+                GameHarness.Until(() => Point("ManPower1").GetOwner() == 1, 10f, "the enemy's capture");
+
                 match.Networkteam1score = 2; // the enemy is down to its last points
                 GameHarness.Until(() => !match.matchStarted, 5f, "the end of the match");
                 Assert.Equal(0, match.team1score);
