@@ -55,7 +55,7 @@ public class Squad : NGNetworkBehaviour
         get
         {
             if (characters == null || characters.Length==0) return false;
-            if (characters[0].CharacterStat == null) return false;
+            if (characters[0] == null || characters[0].CharacterStat == null) return false;
             return true;
         }
     }
@@ -179,7 +179,7 @@ public class Squad : NGNetworkBehaviour
                 maxHealth += c.maxHealth;
                 health += c.health;
             }
-            return health / maxHealth;
+            return maxHealth > 0 ? health / maxHealth : 1;
         }
     }
     [SyncVar(hook = "OnEnergyChanged")]

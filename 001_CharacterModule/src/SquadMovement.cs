@@ -192,7 +192,7 @@ public class SquadMovement : NGNetworkBehaviour {
             currentRotPosition = 1 - Mathf.Clamp01(currentRotPosition);
             currentRotPosition = Mathf.SmoothStep(0f, 1f, currentRotPosition);
 
-            float rotationMod = Vector3.Dot(cachedTransform.forward, wantedDirection);
+            float rotationMod = Vector3.Dot(cachedTransform.forward, wantedDirection.normalized);
             // A squad facing away gets a dot of 0 or less and does not move, so it turns on the
             // spot before walking.
             rotationMod = Mathf.SmoothStep(0, 1, rotationMod);

@@ -96,9 +96,10 @@ public class TankTurretAI : NGNetworkBehaviour
                 {
                     _currentRotationVelocity = maxRotationVelocity;
                 }
-                // The lerp factor is velocity times deltaTime, so each frame moves by a fraction
-                // of the remaining angle.
-                float angleStep = Mathf.LerpAngle(currentRotation, wantedTurretRotation, Time.deltaTime * _currentRotationVelocity);
+                // The step is velocity times deltaTime in degrees, and never passes the remaining
+                // angle.
+                float maxStep = Time.deltaTime * _currentRotationVelocity;
+                float angleStep = currentRotation + Mathf.Clamp(Mathf.DeltaAngle(currentRotation, wantedTurretRotation), -maxStep, maxStep);
                 turretBone.localRotation = Quaternion.Euler(0f, 0f, angleStep);
             }
         }

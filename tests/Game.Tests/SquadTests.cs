@@ -93,6 +93,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWalkingSquadOrderedOffToTheSideSlowsWhileItTurnsAndOneWithoutUnitsStands()
+        {
+            using (var game = TutorialMatch())
+            {
+                Squad squad = Deploy("Slot0", new Vector3(10, 0, 10));
+                GameHarness.Until(() => squad.transform.position.x > -30f, 20f, "the squad on its way east");
+                Vector3 before = squad.transform.position;
+                EngineLoop.Step();
+                float fullStep = (squad.transform.position - before).magnitude;
+
+                // A new point 10 ahead and 20 to the left: the squad faces it at about 60 degrees.
+                before = squad.transform.position;
+                squad.movement.CallCmdWantPosition(before + new Vector3(10, 0, 20));
+                EngineLoop.Step();
+                Assert.InRange((squad.transform.position - before).magnitude, 0.3f * fullStep, 0.7f * fullStep);
+
+                // A squad as the spawn makes it, before its units are in, has no unit to walk by.
+                squad.characters = new Character[1];
+                Assert.False(squad.isCharacterValid);
+            }
+        }
+
+        [Fact]
         public void SquadsFacingEachOtherInRangeShootUntilAUnitDies()
         {
             using (var game = TutorialMatch())
@@ -158,7 +181,10 @@ namespace Game.Tests
                 Squad enemy = Squad.allInstances.Last();
                 Object.Destroy(enemy.GetComponent<BotAI>());
 
+                GameHarness.Until(() => tank.shootAI.hasVisibleTarget, 10f, "the target in sight");
+                float seen = Time.time;
                 GameHarness.Until(() => tank.shootAI.canShootTarget, 10f, "the turret on its target");
+                Assert.True(Time.time - seen > 0.5f, "turned in " + (Time.time - seen) + " s"); // turning, not snapping
                 Transform turret = tank.characters[0].GetComponent<TankTurretAI>().turretBone;
                 Vector3 heading = turret.rotation * Vector3.down; // the model is z-up, its barrel along -y
                 Vector3 toEnemy = enemy.characters[0].transform.position - turret.position;
