@@ -6,8 +6,8 @@ public class GeneratePath : MonoBehaviour {
 	public List<Transform> pointList;
 	
 	void Update () {
-		// Holding the key repeats this every frame.
-		if (Input.GetKey(KeyCode.A))
+		// Runs once per press; holding the key does not repeat it.
+		if (Input.GetKeyDown(KeyCode.A))
 			PathPoints();
 	}
 	

@@ -350,7 +350,9 @@ namespace Game.Tests
                 }
                 var trail = path.GetComponent<SplineTrailRenderer>();
 
-                Press(KeyCode.A);
+                Input.SetKey(KeyCode.A, true); // held for several frames
+                EngineLoop.Run(0.1f);
+                Input.SetKey(KeyCode.A, false);
                 Assert.Equal(5, trail.spline.knots.Count);
                 Assert.Equal(20f, trail.spline.Length(), 3);
 
