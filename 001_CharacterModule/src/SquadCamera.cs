@@ -69,8 +69,7 @@ public class SquadCamera : NGBehaviour {
         _currentTilt = tilt;
         _currentDistance = distance;
 
-        Quaternion rot = Quaternion.Euler(_currentTilt, _currentRotation, 0);
-        _currentPosition = rot * new Vector3(0, 0, -_currentDistance);
+        _currentPosition = Vector3.zero;
 
         if (target) {
             _currentPosition += target.position;
@@ -95,6 +94,8 @@ public class SquadCamera : NGBehaviour {
         // and stays steadier while a target can be shot.
         if (shootAI && shootAI.canShootTarget) {
             d = shootDampening;
+        } else if (movement && movement.wantedVelocity > 0f) {
+            d = moveDampening;
         } else {
             d = idleDampening;
         }

@@ -164,6 +164,13 @@ namespace Game.Tests
                 EngineLoop.Step();
                 Assert.Equal(unit.transform.position.x / 25f * 115f, dot.transform.localPosition.x, 1);
                 Assert.Equal(10f / 25f * 115f, dot.transform.localPosition.y, 1);
+
+                // A camera set on the squad starts at its distance behind it, with no swing.
+                SquadCamera follow = second.gameObject.AddComponent<SquadCamera>();
+                EngineLoop.Step();
+                Vector3 pivot = second.transform.position + Vector3.up * follow.targetOffsetY;
+                Transform view = Camera.main.transform;
+                Assert.InRange(Vector3.Distance(pivot - view.forward * follow.distance, view.position), 0f, 0.2f);
             }
         }
     }
