@@ -25,6 +25,8 @@ namespace Game.Tests
                 Assert.NotEmpty(CharacterManager._characterStats);
                 Assert.Equal(6, PlayerUnitsManager._playerunits.Count);
                 Assert.Equal(3, PlayerUnitsManager._playerunits.Count(u => u._battleDeckPosition >= 0));
+                // A rank past the weapon data's last takes the closest entry below it, rank 3 at that level.
+                Assert.Equal(15f, WeaponModule.WeaponManager.instance.GetWeaponStats("M1Garand", 4, 1).damage);
 
                 // The social manager stands with the other managers, its Facebook listener added and the plug-in set up.
                 Assert.NotNull(SocialManager.Instance.GetComponent<Prime31.FacebookEventListener>());

@@ -102,7 +102,7 @@ public class WeaponManager : MonoBehaviour
 	
 	/// <summary>
 	/// An exact rank and level match returns at once. Otherwise every entry whose rank and level
-	/// are both at or below the request is a candidate, and the one ordered first by
+	/// are both at or below the request is a candidate, and the one ordered last by
 	/// SortWeaponsByRankAndLevel is returned. Returns null when nothing qualifies.
 	/// </summary>
 	public WeaponStat GetWeaponStats(string name, int rank, int level)
@@ -150,7 +150,7 @@ public class WeaponManager : MonoBehaviour
 		if (matches.Count > 1)
 			matches.Sort(WeaponStat.SortWeaponsByRankAndLevel);
 		
-		return matches[0];
+		return matches[matches.Count - 1];
 	}
 	
 	/// <summary>
