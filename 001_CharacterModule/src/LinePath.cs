@@ -123,7 +123,7 @@ public class LinePath : MonoBehaviour {
             trail.spline.Clear();
 
             Vector3 currentPos = squadMovement.squad.characters[0].transform.position;
-            currentPos.y = 0f;
+            currentPos.y = 1f;
 
             trail.spline.knots.Add(new Knot(currentPos));
             trail.spline.Parametrize();

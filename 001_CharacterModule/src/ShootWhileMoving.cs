@@ -32,7 +32,7 @@ public class ShootWhileMoving : NGNetworkBehaviour
 		// Lock holds only while the target lies within 70 degrees of the weapon's forward on the
 		// horizontal plane. With no visible target, no weapon or no movement, the lock is always
 		// set.
-		if (shootAI.hasVisibleTarget && character._weapon && character.navAgent.velocity.magnitude > 0)
+		if (shootAI.hasVisibleTarget && character._weapon && character.navAgent && character.navAgent.velocity.magnitude > 0)
 		{
 			Vector3 dir = character._weapon.cachedTransform.InverseTransformPoint(shootAI.closestVisibleTarget.transform.position);
 			// Height difference is dropped so only the horizontal angle counts.

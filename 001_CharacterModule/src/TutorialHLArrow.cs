@@ -175,7 +175,7 @@ public class TutorialHLArrow : MonoBehaviour
                     target.y = Mathf.Clamp(target.y, -768, 768);
 
                     absTgX = absTgX / Screen.height;
-                    absTgY = absTgY / Screen.width;
+                    absTgY = absTgY / Screen.height;
                 }
 
                 // The shift is how far the value lies beyond [-aspect, aspect] horizontally or
