@@ -107,6 +107,18 @@ namespace Game.Tests
                 Assert.Equal(blue, Gui("InGame/Map/Supply1").GetComponent<UISprite>().color);
                 Assert.NotEqual(blue, Gui("InGame/Map/Supply2").GetComponent<UISprite>().color);
 
+                // A marker hidden and shown again while the owner stays takes the owner's colour again.
+                GameObject victory = Gui("InGame/Map/Victory");
+                victory.SetActive(false);
+                victory.SetActive(true);
+                EngineLoop.Run(1.5f);
+                Assert.Equal(blue, victory.GetComponent<UISprite>().color);
+
+                // An enemy tank that holds the first supply point takes it while the riflemen still stand there.
+                MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.M4_SHERMAN, 1, 1, ManPower1, ManPower1);
+                Object.Destroy(Squad.allInstances.Last().GetComponent<BotAI>());
+                GameHarness.Until(() => Point("ManPower1").GetOwner() == 1, 10f, "the enemy's capture");
+
                 match.Networkteam1score = 2; // the enemy is down to its last points
                 GameHarness.Until(() => !match.matchStarted, 5f, "the end of the match");
                 Assert.Equal(0, match.team1score);
@@ -166,6 +178,13 @@ namespace Game.Tests
                 EngineLoop.Step();
                 Assert.Equal(unit.transform.position.x / 25f * 115f, dot.transform.localPosition.x, 1);
                 Assert.Equal(10f / 25f * 115f, dot.transform.localPosition.y, 1);
+
+                // A camera set on the squad starts at its distance behind it, with no swing.
+                SquadCamera follow = second.gameObject.AddComponent<SquadCamera>();
+                EngineLoop.Step();
+                Vector3 pivot = second.transform.position + Vector3.up * follow.targetOffsetY;
+                Transform view = Camera.main.transform;
+                Assert.InRange(Vector3.Distance(pivot - view.forward * follow.distance, view.position), 0f, 0.2f);
 
                 // Points shown again mid-match follow the player's side (a joining player's squad is on team 1).
                 Squad.playerInstance.Networkteam = 1;
