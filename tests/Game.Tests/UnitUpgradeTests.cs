@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -197,6 +198,21 @@ namespace Game.Tests
                 Assert.Equal(1, Stars("UnitInfoUpgrade/Stars"));
                 Assert.Equal(900, (int)game.ServerGet("/player")["gold"]);
                 Assert.Equal(1, (int)ServerUnit(game, "u4")["rank"]);
+            }
+        }
+
+        [Fact]
+        public void RefusalsNoPanelListensToStillCloseTheLoadingDialog()
+        {
+            using (var game = Lobby())
+            {
+                Assert.Null(PlayerUnitsManager.onUnitUpdated);
+                // u1 is not at its top level, and u2 is in the battle deck: the server refuses both.
+                PlayerUnitsManager.RankUpUnit("u1");
+                GameHarness.Until(() => !Find("UnitUpgradeLoadingDialog").activeSelf, 10f, "the rank-up reply");
+                PlayerUnitsManager.UpgradeUnit("u1", new List<string> { "u2" });
+                GameHarness.Until(() => !Find("UnitUpgradeLoadingDialog").activeSelf, 10f, "the upgrade reply");
+                Assert.Equal(string.Empty, PlayerUnitsManager.currentUpgrade);
             }
         }
     }

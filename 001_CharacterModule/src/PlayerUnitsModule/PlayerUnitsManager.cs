@@ -98,8 +98,9 @@ namespace PlayerUnitsModule
         protected static void LoadUnitRankUpFromJSON(JSONObject obj)
         {
             if (obj == null || obj.HasField("msg")) {
-                // This call has no null check, unlike the one at the end of the method.
-                onUnitUpdated(currentUpgrade);
+                if (onUnitUpdated != null) {
+                    onUnitUpdated(currentUpgrade);
+                }
                 currentUpgrade = string.Empty;
                 return;
             }
@@ -137,7 +138,9 @@ namespace PlayerUnitsModule
         protected static void LoadUnitUpgradeFromJSON(JSONObject obj)
         {
             if (obj == null || obj.HasField("msg")) {
-                onUnitUpdated(currentUpgrade);
+                if (onUnitUpdated != null) {
+                    onUnitUpdated(currentUpgrade);
+                }
                 currentUpgrade = string.Empty;
                 return;
             }
