@@ -325,13 +325,13 @@ public class UnitInfoPanel : MonoBehaviour
             }
         }
 
-        if(upgradeButtonContainer != null)
+        if(upgradeButtonContainer != null && _currentStat != null)
         {
             // The upgrade button is hidden only when the unit is at level 10, has reached its XP
             // threshold and is at rank 6.
             NGUITools.SetActive(upgradeButtonContainer, !(_unitExperience >= _currentStat.RequiredXP && _unitLevel == 10 && _unitRank == 6));
         }
-        if(upgradeButtonLabel != null)
+        if(upgradeButtonLabel != null && _currentStat != null)
         {
             if(_unitLevel == 10 && _unitExperience >= _currentStat.RequiredXP)
             {

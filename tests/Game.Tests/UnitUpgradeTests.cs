@@ -78,7 +78,22 @@ namespace Game.Tests
                 Assert.Equal("60", Text("UnitInfo/Damage"));
                 Assert.Equal("0 / 100 XP", Text("UnitInfo/XP"));
                 Assert.Equal("UPGRADE", Text("UnitInfo/Upgrade/Label"));
+
+                // Shown again after Back cleared it and before any Init, as the upgrade panel's
+                // Back does when it has no unit.
+                Assert.True(UICamera.Click(Find("UnitInfo/Back")));
+                Assert.Empty(Exceptions(() => GUIManager.instance.ChangeTo(GUIManager.Panel.UnitInfo)));
             }
+        }
+
+        // The exceptions the game logs (as the engine does) while the action runs.
+        static List<string> Exceptions(Action action)
+        {
+            var logged = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) logged.Add(text); };
+            Application.logMessageReceived += log;
+            try { action(); } finally { Application.logMessageReceived -= log; }
+            return logged;
         }
 
         // Picks the spare units on the upgrade panel opened from a unit's info.
