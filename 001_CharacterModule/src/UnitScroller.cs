@@ -50,6 +50,13 @@ public class UnitScroller : MonoBehaviour, ISelectPageTarget
 
         // Items are rebuilt each time the scroller is enabled, so they are destroyed on disable.
         ClearScrollView();
+
+        // A build stopped here starts again in OnEnable.
+        if (initScrollCoroutine != null)
+        {
+            StopCoroutine(initScrollCoroutine);
+            initScrollCoroutine = null;
+        }
     }
 
     protected void ClearScrollView()
@@ -80,9 +87,8 @@ public class UnitScroller : MonoBehaviour, ISelectPageTarget
         _scrollViewExclude.Clear();
         if (scrollViewExclude != null)
         {
-            // The caller's list is used directly, not copied, so later changes to it also affect
-            // the next build.
-            _scrollViewExclude = scrollViewExclude;
+            // The caller's list is copied, so later changes to it do not affect the next build.
+            _scrollViewExclude.AddRange(scrollViewExclude);
         }
 
         if (_scrollViewExclude != null)

@@ -118,9 +118,10 @@ public class UnitUpgradePanel : UnitScroller
             Init(unitID);
         }
 
-        // The upgraded unit itself is kept out of the merge list.
+        // The upgraded unit itself and the battle-deck units are kept out of the merge list.
         var itemsToRemove = new List<string>();
         itemsToRemove.Add(playerUnit.Id);
+        itemsToRemove.AddRange(PlayerUnitsManager._playerunits.Where(u => u != null && u.BattleDeckPosition > -1).Select(u => u.Id));
         InitScroll(itemsToRemove);
     }
 

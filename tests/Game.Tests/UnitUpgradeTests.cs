@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
 using PlayerUnitsModule;
@@ -142,6 +143,41 @@ namespace Game.Tests
                 Assert.True(UICamera.Click(Find("UnitInfoUpgrade/Continue")));
                 Assert.Equal("Level 2", Text("UnitInfo/Level"));
                 Assert.Equal(20f / 150f, Find("UnitInfo/XPBar").GetComponent<UISprite>().fillAmount, 4);
+            }
+        }
+
+        static string[] SpareUnits()
+        {
+            return Find("UnitUpgrade").GetComponentsInChildren<UnitSelectItem>().Select(i => i.unitID).OrderBy(id => id).ToArray();
+        }
+
+        [Fact]
+        public void TheSpareUnitsListIsBuiltOnEachOpeningAndLeavesTheDeckOut()
+        {
+            using (var game = Lobby())
+            {
+                // Back before the list's first frame, then Upgrade again: the list is built.
+                OpenInfo("u1");
+                Assert.True(UICamera.Click(Find("UnitInfo/Upgrade")));
+                Assert.True(UICamera.Click(Find("UnitUpgrade/Back")));
+                OpenUpgradeAndPick();
+
+                // Another unit upgraded while the panel is open (u5 fused into u4): u2 and u3 stay out.
+                PlayerUnitsManager.UpgradeUnit("u4", new List<string> { "u5" });
+                GameHarness.Until(() => !Find("UnitUpgradeLoadingDialog").activeSelf, 10f, "the upgrade reply");
+                EngineLoop.Run(0.5f);
+                Assert.Equal(new[] { "u4", "u6" }, SpareUnits());
+
+                // The same exclusion list given twice is kept whole and still applies.
+                var exclude = new List<string> { "u1", "u2", "u3", "u6" };
+                MethodInfo initScroll = typeof(UnitScroller).GetMethod("InitScroll", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < 2; i++)
+                {
+                    initScroll.Invoke(Find("UnitUpgrade").GetComponent<UnitUpgradePanel>(), new object[] { exclude });
+                    EngineLoop.Run(0.5f);
+                }
+                Assert.Equal(4, exclude.Count);
+                Assert.Equal(new[] { "u4" }, SpareUnits());
             }
         }
 
