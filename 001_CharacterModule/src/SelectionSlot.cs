@@ -41,7 +41,7 @@ public class SelectionSlot : UIDragDropContainer
 		unitID = newUnitID;
 		currentPlayer = playerUnit;
 		
-		if (cachedCollider != null)
+		if (cachedCollider != null && !string.IsNullOrEmpty(newUnitID))
 		{
 			// A filled slot stops taking raycasts. ClearSlot turns the collider back on.
 			cachedCollider.enabled = false;

@@ -638,7 +638,7 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		{
 			string cardID = addedUnits[i];
 
-			if(SelectionSlots.instance.HasCard(cardID)) {
+			if(SelectionSlots.instance && SelectionSlots.instance.HasCard(cardID)) {
 				continue;
 			}
 

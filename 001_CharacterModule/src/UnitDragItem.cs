@@ -522,9 +522,9 @@ public class UnitDragItem : UIDragDropItem
         {
             return;
         }
-        // The unit and its stats are looked up only the first time, so later calls with a
-        // different id keep showing the first unit.
-        if (this._playerUnit == null)
+        // The unit and its stats are looked up again unless the card already shows this very unit
+        // object with its stats.
+        if (this._playerUnit == null || this._playerUnit != PlayerUnitsManager.GetPlayerUnit(unitID) || this._stat == null)
         {
             this._playerUnit = PlayerUnitsManager.GetPlayerUnit(unitID);
             if (this._playerUnit == null)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using PlayerUnitsModule;
@@ -76,6 +77,33 @@ namespace Game.Tests
                 Assert.Equal(-1, DeckPosition(game, "u1"));
                 Assert.Equal(-1, DeckPosition(game, "u2"));
                 Assert.Equal(2, DeckPosition(game, "u3"));
+            }
+        }
+
+        [Fact]
+        public void CardsFollowTheirUnitsUpdatesAndTheScreenWorksWithEmptiedOrMissingSlots()
+        {
+            using (var game = Lobby("\"gold\":40000", 14))
+            {
+                Assert.True(UICamera.Click(Gui("BottomMenu/ArmyTab")));
+                // u4, u5 and u6 fused into u1 while the screen is open: u1's card shows its new level.
+                PlayerUnitsManager.UpgradeUnit("u1", new List<string> { "u4", "u5", "u6" });
+                GameHarness.Until(() => PlayerUnitsManager.GetPlayerUnit("u1").Level == 2, 10f, "the upgrade reply");
+                Assert.Equal("2", Card("u1").GetComponent<UnitDragItem>().levelLabel.text);
+
+                // An empty id only forgets the slot's unit: the empty slot still takes drops.
+                Gui("SquadSelection/Deck/Slot3").GetComponent<SelectionSlot>().SetSlot(string.Empty);
+                Assert.True(Gui("SquadSelection/Deck/Slot3").GetComponent<BoxCollider>().enabled);
+
+                // With no deck slots at all, the 14 cards left still page.
+                UnityEngine.Object.DestroyImmediate(Gui("SquadSelection/Deck"));
+                Assert.True(UICamera.Click(Gui("BottomMenu/BattleTab")));
+                Assert.True(UICamera.Click(Gui("BottomMenu/ArmyTab")));
+                EngineLoop.Step();
+                Transform bullets = Gui("SquadSelection/Bullets/Grid").transform;
+                Assert.True(UICamera.Click(bullets.GetChild(0).gameObject));
+                Assert.True(UICamera.Click(Gui("SquadSelection/Next")));
+                Assert.Equal(bullets.GetChild(1).position, Gui("SquadSelection/Bullets/Selected").transform.position);
             }
         }
 
