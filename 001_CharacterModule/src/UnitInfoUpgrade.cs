@@ -300,7 +300,7 @@ public class UnitInfoUpgrade : MonoBehaviour
 
         _upgradeUnit = upgradeUnit;
         _upgradeStat = CharacterManager.GetCharacterStats(upgradeUnit.Type, upgradeUnit.Rank, upgradeUnit.Level);
-        _upgradeWeaponStat = WeaponModule.WeaponManager.instance.GetWeaponStats(_upgradeStat.Weapon, upgradeUnit.Rank, upgradeUnit.Level);
+        _upgradeWeaponStat = _upgradeStat == null ? null : WeaponModule.WeaponManager.instance.GetWeaponStats(_upgradeStat.Weapon, upgradeUnit.Rank, upgradeUnit.Level);
         
         if (_upgradeStat == null)
         {
