@@ -34,7 +34,7 @@ public class GridScrollArrow : MonoBehaviour
             // the bounds check below then means nothing moves.
             int prevIndex = m_GridScript.GetChildList().Count - 1;
 
-            if (center)
+            if (center || list.Count == 0)
             {    
                 var pos = 0;
 

@@ -323,7 +323,8 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		
 		int addedCount = addedUnits.Count;
 		
-		pageCount = 0;
+		// -1 makes the recount below differ even from an empty grid, so the bullets are set again.
+		pageCount = -1;
 
 		//Clear out the current tab before adding items
 		for (int index = parent.childCount - 1; index >= 0; --index)

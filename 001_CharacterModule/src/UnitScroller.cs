@@ -96,7 +96,7 @@ public class UnitScroller : MonoBehaviour, ISelectPageTarget
             _scrollViewExclude.TrimExcess();
         }
 
-        if (gameObject.activeSelf)
+        if (gameObject.activeInHierarchy)
         {
             initScrollCoroutine = StartCoroutine(InitScrollView());
         }

@@ -49,6 +49,7 @@ namespace PlayerUnitsModule
 			} else if (callback != null) {
                 callback(req.downloadHandler.text);
 			}
+			req.Dispose();
         }
 
 		public static IEnumerator AddUnitToDeck(PlayerUnit unitToAdd, PlayerUnit unitToRemove, int position, Action<string> callback)
@@ -85,6 +86,7 @@ namespace PlayerUnitsModule
 			{
 				callback(req.downloadHandler.text);
 			}
+			req.Dispose();
 		}
 
 		public static IEnumerator UpgradeUnit(string upgradeUID, List<string> removableUIDs, Action<string> callback)
@@ -97,7 +99,7 @@ namespace PlayerUnitsModule
 			JSONObject json = new JSONObject(JSONObject.Type.OBJECT);
 			json.AddField("enhance", upgradeUID);
 			
-			JSONObject removableUnits = new JSONObject(JSONObject.Type.STRING);
+			JSONObject removableUnits = new JSONObject(JSONObject.Type.ARRAY);
 			foreach (string unitID in removableUIDs) {
 				removableUnits.Add(unitID);
 			}
