@@ -323,7 +323,8 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		
 		int addedCount = addedUnits.Count;
 		
-		pageCount = 0;
+		// -1 makes the recount below differ even from an empty grid, so the bullets are set again.
+		pageCount = -1;
 
 		//Clear out the current tab before adding items
 		for (int index = parent.childCount - 1; index >= 0; --index)
@@ -638,7 +639,7 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		{
 			string cardID = addedUnits[i];
 
-			if(SelectionSlots.instance.HasCard(cardID)) {
+			if(SelectionSlots.instance && SelectionSlots.instance.HasCard(cardID)) {
 				continue;
 			}
 

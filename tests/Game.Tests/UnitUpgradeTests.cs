@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
 using PlayerUnitsModule;
@@ -77,7 +79,22 @@ namespace Game.Tests
                 Assert.Equal("60", Text("UnitInfo/Damage"));
                 Assert.Equal("0 / 100 XP", Text("UnitInfo/XP"));
                 Assert.Equal("UPGRADE", Text("UnitInfo/Upgrade/Label"));
+
+                // Shown again after Back cleared it and before any Init, as the upgrade panel's
+                // Back does when it has no unit.
+                Assert.True(UICamera.Click(Find("UnitInfo/Back")));
+                Assert.Empty(Exceptions(() => GUIManager.instance.ChangeTo(GUIManager.Panel.UnitInfo)));
             }
+        }
+
+        // The exceptions the game logs (as the engine does) while the action runs.
+        static List<string> Exceptions(Action action)
+        {
+            var logged = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) logged.Add(text); };
+            Application.logMessageReceived += log;
+            try { action(); } finally { Application.logMessageReceived -= log; }
+            return logged;
         }
 
         // Picks the spare units on the upgrade panel opened from a unit's info.
@@ -126,6 +143,41 @@ namespace Game.Tests
                 Assert.True(UICamera.Click(Find("UnitInfoUpgrade/Continue")));
                 Assert.Equal("Level 2", Text("UnitInfo/Level"));
                 Assert.Equal(20f / 150f, Find("UnitInfo/XPBar").GetComponent<UISprite>().fillAmount, 4);
+            }
+        }
+
+        static string[] SpareUnits()
+        {
+            return Find("UnitUpgrade").GetComponentsInChildren<UnitSelectItem>().Select(i => i.unitID).OrderBy(id => id).ToArray();
+        }
+
+        [Fact]
+        public void TheSpareUnitsListIsBuiltOnEachOpeningAndLeavesTheDeckOut()
+        {
+            using (var game = Lobby())
+            {
+                // Back before the list's first frame, then Upgrade again: the list is built.
+                OpenInfo("u1");
+                Assert.True(UICamera.Click(Find("UnitInfo/Upgrade")));
+                Assert.True(UICamera.Click(Find("UnitUpgrade/Back")));
+                OpenUpgradeAndPick();
+
+                // Another unit upgraded while the panel is open (u5 fused into u4): u2 and u3 stay out.
+                PlayerUnitsManager.UpgradeUnit("u4", new List<string> { "u5" });
+                GameHarness.Until(() => !Find("UnitUpgradeLoadingDialog").activeSelf, 10f, "the upgrade reply");
+                EngineLoop.Run(0.5f);
+                Assert.Equal(new[] { "u4", "u6" }, SpareUnits());
+
+                // The same exclusion list given twice is kept whole and still applies.
+                var exclude = new List<string> { "u1", "u2", "u3", "u6" };
+                MethodInfo initScroll = typeof(UnitScroller).GetMethod("InitScroll", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < 2; i++)
+                {
+                    initScroll.Invoke(Find("UnitUpgrade").GetComponent<UnitUpgradePanel>(), new object[] { exclude });
+                    EngineLoop.Run(0.5f);
+                }
+                Assert.Equal(4, exclude.Count);
+                Assert.Equal(new[] { "u4" }, SpareUnits());
             }
         }
 
@@ -197,6 +249,21 @@ namespace Game.Tests
                 Assert.Equal(1, Stars("UnitInfoUpgrade/Stars"));
                 Assert.Equal(900, (int)game.ServerGet("/player")["gold"]);
                 Assert.Equal(1, (int)ServerUnit(game, "u4")["rank"]);
+            }
+        }
+
+        [Fact]
+        public void RefusalsNoPanelListensToStillCloseTheLoadingDialog()
+        {
+            using (var game = Lobby())
+            {
+                Assert.Null(PlayerUnitsManager.onUnitUpdated);
+                // u1 is not at its top level, and u2 is in the battle deck: the server refuses both.
+                PlayerUnitsManager.RankUpUnit("u1");
+                GameHarness.Until(() => !Find("UnitUpgradeLoadingDialog").activeSelf, 10f, "the rank-up reply");
+                PlayerUnitsManager.UpgradeUnit("u1", new List<string> { "u2" });
+                GameHarness.Until(() => !Find("UnitUpgradeLoadingDialog").activeSelf, 10f, "the upgrade reply");
+                Assert.Equal(string.Empty, PlayerUnitsManager.currentUpgrade);
             }
         }
     }
