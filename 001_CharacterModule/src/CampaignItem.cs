@@ -57,6 +57,7 @@ public class CampaignItem : MonoBehaviour {
 	}
 
 	void OnDisable() {
+		textAnimatorCoroutine = null;
 		if(m_BattleTitleLabel) {
 			m_BattleTitleLabel.text = string.Empty;
 		}
@@ -138,8 +139,8 @@ public class CampaignItem : MonoBehaviour {
 			yield return null;
 		}
 		
-		// Only cleared when both loops finish, so a new animation can start after this one
-		// completes.
+		// Cleared when both loops finish (and on disable, which stops them), so a new animation
+		// can start after this one ends.
 		textAnimatorCoroutine = null;
 	}
 	

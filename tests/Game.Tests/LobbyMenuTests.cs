@@ -73,6 +73,21 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ClosingTheCampaignWhileABattleNameIsTypedTypesItAgainOnReopening()
+        {
+            using (var game = ReturningPlayer("\"campaign_progress\":3"))
+            {
+                Assert.True(UICamera.Click(Gui("MainMenu/CampaignButton")));
+                EngineLoop.Run(0.12f);
+                Assert.True(UICamera.Click(Gui("MainMenu/Campaign/Close")));
+                Assert.True(UICamera.Click(Gui("MainMenu/CampaignButton")));
+                EngineLoop.Run(2f);
+                Assert.Equal(Battle(4).m_BattleTitle, Battle(4).m_BattleTitleLabel.text);
+                Assert.Equal(Battle(4).m_BattleName, Battle(4).m_BattleNameLabel.text);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
