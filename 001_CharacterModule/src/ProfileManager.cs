@@ -209,6 +209,7 @@ public class ProfileManager : MonoBehaviour
 		if (!String.IsNullOrEmpty(www.error))
 		{
 			Debug.LogError("Player data returned error on loading: " + www.error);
+			yield break;
 		}
 		else
 		{

@@ -21,6 +21,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AProfileThatFailsToLoadIsNotTakenAsLoaded()
+        {
+            using (var game = new GameHarness(boot: false))
+            {
+                game.ServerUpdatePlayer("\"tutorial_completed\":true,\"gold\":5000");
+                Program.Boot();
+                // The configs are asked for in the first frame; the network is gone by the profile's turn.
+                EngineLoop.Step();
+                NetworkRequestManager.SERVER_URL = "http://192.0.2.1:3055";
+                EngineLoop.Run(3f);
+                Assert.False(ProfileManager.Instance.Loaded);
+                Assert.True(GUIManager.instance.loadingScreen.activeSelf);
+                Assert.False(TutorialManager.Instance.IsInTutorial());
+            }
+        }
+
+        [Fact]
         public void ResumingTheAppRenewsTheToken()
         {
             using (var game = new GameHarness())
