@@ -411,7 +411,7 @@ public class ProfileManager : MonoBehaviour
 
 		JSONObject json = new JSONObject(www.text);
 
-		if(json)
+		if(json && String.IsNullOrEmpty(www.error))
 		{
 			ProfileManager.m_ServerToken = json.GetString("token");
 		}

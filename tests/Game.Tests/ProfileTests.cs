@@ -50,5 +50,22 @@ namespace Game.Tests
                 Assert.False(string.IsNullOrEmpty(ProfileManager.m_ServerToken));
             }
         }
+
+        [Fact]
+        public void ARenewalTheServerRefusesKeepsTheToken()
+        {
+            using (var game = new GameHarness())
+            using (var other = GameServer.Server.Start(0))
+            {
+                game.UntilProfileLoaded();
+                string token = ProfileManager.m_ServerToken;
+
+                // A server that does not know the player answers with an error.
+                NetworkRequestManager.SERVER_URL = other.Url;
+                EngineLoop.SendApplicationPause(false);
+                EngineLoop.Run(1f);
+                Assert.Equal(token, ProfileManager.m_ServerToken);
+            }
+        }
     }
 }
