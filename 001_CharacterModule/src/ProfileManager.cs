@@ -343,7 +343,7 @@ public class ProfileManager : MonoBehaviour
 		Dictionary<string, string> header = ProfileManager.GetWWWHeader();
 
 		header.Add("Content-Type", "application/json");
-		header.Add("Content-Length", postJsonData.ToString().Length + "");
+		header.Add("Content-Length", Encoding.UTF8.GetByteCount(postJsonData.ToString()) + "");
 
 		var encoding = new UTF8Encoding();
 
