@@ -32,5 +32,17 @@ namespace Game.Tests
                 Assert.False(SocialManager.Instance.IsAuthenticated());
             }
         }
+
+        [Fact]
+        public void UnitStatsThatFailToLoadStillEndTheWaitForThem()
+        {
+            using (var game = new GameHarness(boot: false))
+            {
+                NetworkRequestManager.SERVER_URL = "http://192.0.2.1:3055";
+                Program.Boot();
+                GameHarness.Until(() => CharacterManager.characterStatsLoaded, 5f, "the unit stats to end");
+                Assert.Empty(CharacterManager._characterStats);
+            }
+        }
     }
 }

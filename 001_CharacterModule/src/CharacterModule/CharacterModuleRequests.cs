@@ -24,6 +24,7 @@ namespace CharacterModule
 
             if (req.isError) {
                 Debug.LogError(req.error);
+                callback(string.Empty);
             } else {
                 callback(req.downloadHandler.text);
             }
