@@ -28,6 +28,7 @@ namespace CharacterModule
             } else {
                 callback(req.downloadHandler.text);
             }
+            req.Dispose();
         }
     }
 }
