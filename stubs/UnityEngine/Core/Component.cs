@@ -50,5 +50,6 @@ namespace UnityEngine
 		public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
 
 		public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
+		public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
 	}
 }
