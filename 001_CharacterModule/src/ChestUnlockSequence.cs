@@ -495,6 +495,7 @@ public class ChestUnlockSequence : MonoBehaviour
         }
         else
         {
+            CancelInvoke("NextState");
             NextState();
         }
 

@@ -123,6 +123,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TappingTheChestTwiceShowsEachRewardUntilItIsCollected()
+        {
+            using (var game = Lobby("\"gold\":5000"))
+            {
+                Assert.True(UICamera.Click(Gui("MainMenu/ChestsButton")));
+                GameHarness.Until(() => ChestItem.m_SelectedItem != null, 5f, "the chests");
+                Assert.True(UICamera.Click(Gui("MainMenu/Chests/Next")));
+                Assert.True(UICamera.Click(Gui("MainMenu/Chests/Unlock")));
+                Assert.True(UICamera.Click(Gui("ChestUnlockDialog/UnlockStart/Chest")));
+                GameHarness.Until(() => Gui("CollectDialog/Gold").activeInHierarchy, 10f, "the first chest's gold");
+                foreach (string reward in new[] { "Gold", "Unit", "Keys" })
+                    Assert.True(UICamera.Click(Gui("CollectDialog/" + reward + "/Collect")));
+
+                // The second chest's first tap plays the tap animation; the next tap cuts it short.
+                Assert.True(UICamera.Click(Gui("MainMenu/Chests/Unlock")));
+                Assert.True(UICamera.Click(Gui("ChestUnlockDialog/UnlockStart/Chest")));
+                Assert.True(UICamera.Click(Gui("ChestUnlockDialog/UnlockStart/Chest")));
+                GameHarness.Until(() => Gui("CollectDialog/Gold").activeInHierarchy, 10f, "the gold reward");
+                EngineLoop.Run(1f);
+                Assert.True(Gui("CollectDialog/Gold").activeInHierarchy);
+            }
+        }
+
+        [Fact]
         public void TheServerRefusingAChestEndsTheSequenceWithNothingAwarded()
         {
             using (var game = Lobby())
