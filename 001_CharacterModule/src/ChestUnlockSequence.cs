@@ -342,7 +342,7 @@ public class ChestUnlockSequence : MonoBehaviour
             yield return null;
             // With no animator, the first frame counts as finished, so the rewards show as soon as
             // the reply is in.
-            m_SkipUnlockBoom = (!m_UnlockBoomAnimator || m_UnlockBoomAnimator.GetCurrentAnimatorStateInfo(0).IsTag("END"));
+            m_SkipUnlockBoom = m_SkipUnlockBoom || (!m_UnlockBoomAnimator || m_UnlockBoomAnimator.GetCurrentAnimatorStateInfo(0).IsTag("END"));
         }
 
 		m_ChestOpenSprite.enabled = false;
