@@ -31,7 +31,10 @@ public class FreeChestManager : MonoBehaviour
 
 		chestReceiveInterval = chestInterval;
 
+		bool statusFirst = chestStatusInited && !intervalInited;
 		intervalInited = true;
+		if (statusFirst)
+			InitChestStatus(lastChestReceivedTime, currentChestAmount);
 		if (initToDefault)
 			InitToDefault();
 		RefreshNextChestReceiveTime();

@@ -197,5 +197,20 @@ namespace Game.Tests
                 Assert.Equal("NEXT AVAILABLE IN: 4H 0MIN", timer.text);
             }
         }
+
+        [Fact]
+        public void AChestStatusLoadedBeforeTheIntervalIsTimedAndCappedWhenTheIntervalComes()
+        {
+            // In the order ProfileManager and the game config may give them.
+            foreach (int stack in new[] { 0, 5 })
+            {
+                FreeChestManager.intervalInited = FreeChestManager.chestStatusInited = false;
+                FreeChestManager.InitChestStatus(System.DateTime.UtcNow, stack);
+                FreeChestManager.InitChestInterval(System.TimeSpan.FromHours(4), 3);
+                Assert.Equal(stack == 0 ? 0 : 3, FreeChestManager.currentChestAmount);
+                if (stack == 0)
+                    Assert.True(FreeChestManager.nextChestReceiveTime > System.DateTime.UtcNow.AddHours(3.9));
+            }
+        }
     }
 }
