@@ -438,7 +438,7 @@ public static class StringBuilderExtension {
 		{
 			// Trailing space is cut before leading space so the Remove shift does not affect the
 			// end index.
-			sb = sb.Remove(0, startIndex);
+			sb = sb.Remove(0, Mathf.Min(startIndex, sb.Length));
 		}
 		return sb;
 	}

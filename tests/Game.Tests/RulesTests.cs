@@ -116,6 +116,13 @@ namespace Game.Tests
             Assert.False(VectorExtensions.Compare(ref m, ref n));
         }
 
+        [Fact]
+        public void StringBuilderTrimCutsSpaceOnBothSidesAndEmptiesAllSpace()
+        {
+            Assert.Equal("a b", new StringBuilder("  a b \t").Trim().ToString());
+            Assert.Equal("", new StringBuilder(" \t ").Trim().ToString());
+        }
+
         [Theory]
         [InlineData(64, 32, 0, 0, 80, 40)]
         [InlineData(15, 30, 0, 0, 30, 60)]
