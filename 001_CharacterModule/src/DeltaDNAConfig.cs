@@ -28,7 +28,7 @@ public class DeltaDNAConfig : NGBehaviour {
 		// With no key set the SDK is never started, and the events sent after that go to an SDK
 		// that has not been started.
 		if(string.IsNullOrEmpty(ApiKey)) {
-			Debug.LogError( "No DeltaDNA APIKey set", 0 );
+			Debug.LogError( "No DeltaDNA APIKey set", this );
 			return;
 		}
 		
