@@ -19,7 +19,7 @@ namespace UnityEngine
 		public static void Log(object message) { Write(LogType.Log, Convert.ToString(message)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Convert.ToString(message)); }
 		public static void LogError(object message) { Write(LogType.Error, Convert.ToString(message)); }
-		public static void LogError(object message, object context) { LogError(message); }
+		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
