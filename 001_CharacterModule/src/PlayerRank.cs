@@ -83,8 +83,7 @@ public class PlayerRank : MonoBehaviour
         if (runningRefreshCoroutine != null)
         {
             runningRefreshCoroutine = null;
-            // Refresh starts the routine without storing it, so this field stays null and this
-            // branch does not run.
+            // Disabling stops the stored routine anyway; only its handle is cleared here.
             StopCoroutine(RefreshRoutine());
         }
 
@@ -140,7 +139,11 @@ public class PlayerRank : MonoBehaviour
 
         // Animate UI.
         if (gameObject && NGUITools.GetActive(gameObject))
-            StartCoroutine(RefreshRoutine());
+        {
+            if (runningRefreshCoroutine != null)
+                StopCoroutine(runningRefreshCoroutine);
+            runningRefreshCoroutine = StartCoroutine(RefreshRoutine());
+        }
     }
 
     /// <summary>
