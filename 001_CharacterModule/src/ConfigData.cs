@@ -134,6 +134,7 @@ public class ConfigData : MonoBehaviour
             _chestConfig = new ChestConfig(new JSONObject(www.text));
             _loadedConfigs++;
         }
+        ToolKit.DisposeWWW(www);
     }
 
     /// <summary>
