@@ -254,14 +254,14 @@ public static class ToolKit {
 
 	public static void TimeLeftToString(System.TimeSpan timeLeft, ref StringBuilder sb) {
 		if (timeLeft.Days > 0) {
-			// Hours are written whenever days are, so 1 day 0 hours gives "1d0h...". Minutes only
-			// check hours, so 1 day 0 h 0 min gives "1d0h5s" without minutes.
+			// Hours are written whenever days are, and minutes whenever hours or days are, so 1 day
+			// 0 h 0 min 5 s gives "1d0h0m5s".
 			sb.AppendNumber(timeLeft.Days).Append(days);
 		}
 		if (timeLeft.Hours > 0 || timeLeft.Days > 0) {
 			sb.AppendNumber(timeLeft.Hours).Append(hours);
 		}
-		if (timeLeft.Minutes > 0 || timeLeft.Hours > 0) {
+		if (timeLeft.Minutes > 0 || timeLeft.Hours > 0 || timeLeft.Days > 0) {
 			sb.AppendNumber(timeLeft.Minutes).Append(minutes);
 		}
 		sb.AppendNumber(timeLeft.Seconds).Append(seconds);
