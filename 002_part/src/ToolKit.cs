@@ -34,10 +34,10 @@ public static class ToolKit {
 	#region Math
 
 	public static float GaussianRandom(float mu = 0, float sigma = 1) {
-		float u1 = UnityEngine.Random.value;
+		float u1 = Mathf.Max(UnityEngine.Random.value, Mathf.Epsilon);
 		float u2 = UnityEngine.Random.value;
-		// Box-Muller transform: two uniform samples give one standard normal sample. If u1 is 0,
-		// Log returns negative infinity and the result is infinite.
+		// Box-Muller transform: two uniform samples give one standard normal sample. u1 is kept
+		// above 0, where Log would return negative infinity and the result be infinite.
 		float randStdNormal = Mathf.Sqrt(-2.0f * Mathf.Log(u1)) * Mathf.Sin(2.0f * Mathf.PI * u2);
 		float rndNormal = mu + sigma * randStdNormal;
 		return rndNormal;
