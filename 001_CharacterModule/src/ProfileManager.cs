@@ -227,7 +227,7 @@ public class ProfileManager : MonoBehaviour
 				}
 				else
 				{
-					StartCoroutine(SavePlayerData());
+					Invoke("SavePlayer", 0f);
 				}
 
 				ProfileManager.m_PlayerMedals = Mathf.Clamp(json.GetInt("score"), 0, 100000);
