@@ -178,9 +178,8 @@ public class ProfileManager : MonoBehaviour
 		if(_instance == this)
 		{
 			_instance = null;
+			OnProfileLoaded = null;
 		}
-
-		OnProfileLoaded = null;
 	}
 
 	private IEnumerator LoadPlayerData()
