@@ -178,9 +178,8 @@ public class ProfileManager : MonoBehaviour
 		if(_instance == this)
 		{
 			_instance = null;
+			OnProfileLoaded = null;
 		}
-
-		OnProfileLoaded = null;
 	}
 
 	private IEnumerator LoadPlayerData()
@@ -209,6 +208,7 @@ public class ProfileManager : MonoBehaviour
 		if (!String.IsNullOrEmpty(www.error))
 		{
 			Debug.LogError("Player data returned error on loading: " + www.error);
+			yield break;
 		}
 		else
 		{
@@ -226,7 +226,7 @@ public class ProfileManager : MonoBehaviour
 				}
 				else
 				{
-					StartCoroutine(SavePlayerData());
+					Invoke("SavePlayer", 0f);
 				}
 
 				ProfileManager.m_PlayerMedals = Mathf.Clamp(json.GetInt("score"), 0, 100000);
@@ -342,7 +342,7 @@ public class ProfileManager : MonoBehaviour
 		Dictionary<string, string> header = ProfileManager.GetWWWHeader();
 
 		header.Add("Content-Type", "application/json");
-		header.Add("Content-Length", postJsonData.ToString().Length + "");
+		header.Add("Content-Length", Encoding.UTF8.GetByteCount(postJsonData.ToString()) + "");
 
 		var encoding = new UTF8Encoding();
 
@@ -410,7 +410,7 @@ public class ProfileManager : MonoBehaviour
 
 		JSONObject json = new JSONObject(www.text);
 
-		if(json)
+		if(json && String.IsNullOrEmpty(www.error))
 		{
 			ProfileManager.m_ServerToken = json.GetString("token");
 		}

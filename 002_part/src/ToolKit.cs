@@ -34,10 +34,10 @@ public static class ToolKit {
 	#region Math
 
 	public static float GaussianRandom(float mu = 0, float sigma = 1) {
-		float u1 = UnityEngine.Random.value;
+		float u1 = Mathf.Max(UnityEngine.Random.value, Mathf.Epsilon);
 		float u2 = UnityEngine.Random.value;
-		// Box-Muller transform: two uniform samples give one standard normal sample. If u1 is 0,
-		// Log returns negative infinity and the result is infinite.
+		// Box-Muller transform: two uniform samples give one standard normal sample. u1 is kept
+		// above 0, where Log would return negative infinity and the result be infinite.
 		float randStdNormal = Mathf.Sqrt(-2.0f * Mathf.Log(u1)) * Mathf.Sin(2.0f * Mathf.PI * u2);
 		float rndNormal = mu + sigma * randStdNormal;
 		return rndNormal;
@@ -254,14 +254,14 @@ public static class ToolKit {
 
 	public static void TimeLeftToString(System.TimeSpan timeLeft, ref StringBuilder sb) {
 		if (timeLeft.Days > 0) {
-			// Hours are written whenever days are, so 1 day 0 hours gives "1d0h...". Minutes only
-			// check hours, so 1 day 0 h 0 min gives "1d0h5s" without minutes.
+			// Hours are written whenever days are, and minutes whenever hours or days are, so 1 day
+			// 0 h 0 min 5 s gives "1d0h0m5s".
 			sb.AppendNumber(timeLeft.Days).Append(days);
 		}
 		if (timeLeft.Hours > 0 || timeLeft.Days > 0) {
 			sb.AppendNumber(timeLeft.Hours).Append(hours);
 		}
-		if (timeLeft.Minutes > 0 || timeLeft.Hours > 0) {
+		if (timeLeft.Minutes > 0 || timeLeft.Hours > 0 || timeLeft.Days > 0) {
 			sb.AppendNumber(timeLeft.Minutes).Append(minutes);
 		}
 		sb.AppendNumber(timeLeft.Seconds).Append(seconds);

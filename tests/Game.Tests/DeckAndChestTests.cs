@@ -151,6 +151,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TappingTheChestTwiceShowsEachRewardUntilItIsCollected()
+        {
+            using (var game = Lobby("\"gold\":5000"))
+            {
+                Assert.True(UICamera.Click(Gui("MainMenu/ChestsButton")));
+                GameHarness.Until(() => ChestItem.m_SelectedItem != null, 5f, "the chests");
+                Assert.True(UICamera.Click(Gui("MainMenu/Chests/Next")));
+                Assert.True(UICamera.Click(Gui("MainMenu/Chests/Unlock")));
+                Assert.True(UICamera.Click(Gui("ChestUnlockDialog/UnlockStart/Chest")));
+                GameHarness.Until(() => Gui("CollectDialog/Gold").activeInHierarchy, 10f, "the first chest's gold");
+                foreach (string reward in new[] { "Gold", "Unit", "Keys" })
+                    Assert.True(UICamera.Click(Gui("CollectDialog/" + reward + "/Collect")));
+
+                // The second chest's first tap plays the tap animation; the next tap cuts it short.
+                Assert.True(UICamera.Click(Gui("MainMenu/Chests/Unlock")));
+                Assert.True(UICamera.Click(Gui("ChestUnlockDialog/UnlockStart/Chest")));
+                Assert.True(UICamera.Click(Gui("ChestUnlockDialog/UnlockStart/Chest")));
+                GameHarness.Until(() => Gui("CollectDialog/Gold").activeInHierarchy, 10f, "the gold reward");
+                EngineLoop.Run(1f);
+                Assert.True(Gui("CollectDialog/Gold").activeInHierarchy);
+            }
+        }
+
+        [Fact]
         public void TheServerRefusingAChestEndsTheSequenceWithNothingAwarded()
         {
             using (var game = Lobby())
@@ -199,6 +223,21 @@ namespace Game.Tests
                 Assert.False(Gui("MainMenu/Chests/Unlock").activeSelf);
                 Assert.True(timer.enabled);
                 Assert.Equal("NEXT AVAILABLE IN: 4H 0MIN", timer.text);
+            }
+        }
+
+        [Fact]
+        public void AChestStatusLoadedBeforeTheIntervalIsTimedAndCappedWhenTheIntervalComes()
+        {
+            // In the order ProfileManager and the game config may give them.
+            foreach (int stack in new[] { 0, 5 })
+            {
+                FreeChestManager.intervalInited = FreeChestManager.chestStatusInited = false;
+                FreeChestManager.InitChestStatus(System.DateTime.UtcNow, stack);
+                FreeChestManager.InitChestInterval(System.TimeSpan.FromHours(4), 3);
+                Assert.Equal(stack == 0 ? 0 : 3, FreeChestManager.currentChestAmount);
+                if (stack == 0)
+                    Assert.True(FreeChestManager.nextChestReceiveTime > System.DateTime.UtcNow.AddHours(3.9));
             }
         }
     }

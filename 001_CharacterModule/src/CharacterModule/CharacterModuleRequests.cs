@@ -24,9 +24,11 @@ namespace CharacterModule
 
             if (req.isError) {
                 Debug.LogError(req.error);
+                callback(string.Empty);
             } else {
                 callback(req.downloadHandler.text);
             }
+            req.Dispose();
         }
     }
 }
