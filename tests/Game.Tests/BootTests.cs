@@ -40,7 +40,7 @@ namespace Game.Tests
         {
             using (var game = new GameHarness(boot: false))
             {
-                NetworkRequestManager.SERVER_URL = "http://192.0.2.1:3055";
+                NetworkRequestManager.SERVER_URL = "http://127.0.0.1:1";
                 Program.Boot();
                 GameHarness.Until(() => CharacterManager.characterStatsLoaded, 5f, "the unit stats to end");
                 Assert.Empty(CharacterManager._characterStats);

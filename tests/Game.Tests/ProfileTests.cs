@@ -29,7 +29,7 @@ namespace Game.Tests
                 Program.Boot();
                 // The configs are asked for in the first frame; the network is gone by the profile's turn.
                 EngineLoop.Step();
-                NetworkRequestManager.SERVER_URL = "http://192.0.2.1:3055";
+                NetworkRequestManager.SERVER_URL = "http://127.0.0.1:1";
                 EngineLoop.Run(3f);
                 Assert.False(ProfileManager.Instance.Loaded);
                 Assert.True(GUIManager.instance.loadingScreen.activeSelf);
