@@ -82,9 +82,8 @@ public class PlayerRank : MonoBehaviour
     {
         if (runningRefreshCoroutine != null)
         {
+            StopCoroutine(runningRefreshCoroutine);
             runningRefreshCoroutine = null;
-            // Disabling stops the stored routine anyway; only its handle is cleared here.
-            StopCoroutine(RefreshRoutine());
         }
 
         if(rankLevelUPAnimator != null)

@@ -524,9 +524,10 @@ public class UnitDragItem : UIDragDropItem
         }
         // The unit and its stats are looked up again unless the card already shows this very unit
         // object with its stats.
-        if (this._playerUnit == null || this._playerUnit != PlayerUnitsManager.GetPlayerUnit(unitID) || this._stat == null)
+        PlayerUnit playerUnit = PlayerUnitsManager.GetPlayerUnit(unitID);
+        if (this._playerUnit == null || this._playerUnit != playerUnit || this._stat == null)
         {
-            this._playerUnit = PlayerUnitsManager.GetPlayerUnit(unitID);
+            this._playerUnit = playerUnit;
             if (this._playerUnit == null)
             {
                 return;

@@ -59,8 +59,9 @@ public class NaturalComparer : Comparer<string>, IDisposable
  
         for (int i = 0; i < x1.Length && i < y1.Length; i++)
         {
-            if (x1[i] != y1[i] && PartCompare(x1[i], y1[i]) != 0)
-                return PartCompare(x1[i], y1[i]);
+            int partOrder = x1[i] != y1[i] ? PartCompare(x1[i], y1[i]) : 0;
+            if (partOrder != 0)
+                return partOrder;
         }
         // A string with more parts sorts first: as the shorter string, x gets 1 when y is longer.
         if (y1.Length > x1.Length)
