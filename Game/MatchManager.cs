@@ -298,7 +298,7 @@ public class MatchManager : NGNetworkBehaviour
         get
         {
             float amount = 0f;
-            int num = 0;
+            int flagCount = 0;
             for (int i = 0; i < CapturePoint.capturePoints.Count; i++)
             {
                 CapturePoint capturePoint = CapturePoint.capturePoints[i];
@@ -309,11 +309,11 @@ public class MatchManager : NGNetworkBehaviour
                     continue;
 
                 amount += capturePoint.totalCaptureAmount;
-                num++;
+                flagCount++;
             }
-            if (num > 0)
+            if (flagCount > 0)
             {
-                amount /= (float)num;
+                amount /= (float)flagCount;
             }
             return amount;
         }
