@@ -313,7 +313,7 @@ public class MatchManager : NGNetworkBehaviour
             }
             if (flagCount > 0)
             {
-                amount /= (float)flagCount;
+                amount /= flagCount;
             }
             return amount;
         }
