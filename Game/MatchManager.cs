@@ -691,7 +691,7 @@ public class MatchManager : NGNetworkBehaviour
             return;
         }
 
-        int wt = GetWinningTeam();
+        int winningTeam = GetWinningTeam();
         
         int xpWin = (int)ConfigData.GetGameConfig().GetConfigValue("XP_FOR_WIN_DEFAULT", 25.0f);
         int xpLoss = (int)ConfigData.GetGameConfig().GetConfigValue("XP_FOR_LOSS_DEFAULT", 5.0f);
@@ -699,10 +699,10 @@ public class MatchManager : NGNetworkBehaviour
         float MedCurrent = ProfileManager.m_PlayerMedals;
         float MedOpponent = MedCurrent + 10f;
 
-        float num4 = Mathf.Abs(MedCurrent - MedOpponent);
+        float medalDifference = Mathf.Abs(MedCurrent - MedOpponent);
 
-        float winMedal = -0.63599f + 60.07066f / ( 1 + 0.991798f * Mathf.Exp(0.00576f * num4) );
-        float rewMedal = 39.0907f - 39.0619f / ( 1 + 0.993f * Mathf.Exp(0.00595f * num4) );
+        float winMedal = -0.63599f + 60.07066f / ( 1 + 0.991798f * Mathf.Exp(0.00576f * medalDifference) );
+        float rewMedal = 39.0907f - 39.0619f / ( 1 + 0.993f * Mathf.Exp(0.00595f * medalDifference) );
 
         if (MedCurrent < MedOpponent)
         {
@@ -717,7 +717,7 @@ public class MatchManager : NGNetworkBehaviour
         int winGoldenKeys = 0;
         int winSilverKeys = 0;
         
-        bool playerwins = wt == Squad.playerInstance.team;
+        bool playerwins = winningTeam == Squad.playerInstance.team;
 
         if (m_CampaignBattleData != null)
         {
