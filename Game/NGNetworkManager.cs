@@ -668,11 +668,11 @@ public partial class NGNetworkManager : NetworkLobbyManager
         // count may be negative to remove players.
         _playerNumber += count;
 
-        int idx = 0;
+        int localPlayerCount = 0;
         foreach (var player in ClientScene.localPlayers)
         {
 
-            idx += (player == null || player.playerControllerId == -1) ? 0 : 1;
+            localPlayerCount += (player == null || player.playerControllerId == -1) ? 0 : 1;
         }
         
     }
