@@ -304,7 +304,7 @@ public class Squad : NGNetworkBehaviour
                 Debug.LogError("Couldn't load prefab Characters/" + ctype.ToString());
                 continue;
             }
-            GameObject go = (GameObject)Instantiate(pfb);
+            GameObject go = Instantiate(pfb);
             if (isBot) 
             {
                 NetworkIdentity nid = go.GetComponent<NetworkIdentity>();
@@ -474,7 +474,7 @@ public class Squad : NGNetworkBehaviour
         }
         MatchManager.instance.RemoveManPower(playerIndex, deployCost);
         Quaternion rotation = position.x > 0 ? Quaternion.Euler(0, -90, 0) : Quaternion.Euler(0, 90, 0); 
-        var go = (GameObject)Instantiate(NGNetworkManager.instance.playerPrefab, position, rotation);
+        var go = Instantiate(NGNetworkManager.instance.playerPrefab, position, rotation);
         go.name = "PlayerSquad_" + (int)ctype;
         var squad = go.GetComponent<Squad>();
         var count = 1;
