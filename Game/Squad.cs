@@ -244,8 +244,8 @@ public class Squad : NGNetworkBehaviour
                 data.rank = Rank;
                 data.level = Level;
 
-                var conn = playerInstance ? playerInstance.netId : NetworkInstanceId.Invalid;
-                CmdSpawnCharacters(data, conn);
+                var ownerId = playerInstance ? playerInstance.netId : NetworkInstanceId.Invalid;
+                CmdSpawnCharacters(data, ownerId);
             }
         }
         
@@ -277,7 +277,7 @@ public class Squad : NGNetworkBehaviour
         }
     }
     [Command]
-    public void CmdSpawnCharacters(CharData data, NetworkInstanceId conn)
+    public void CmdSpawnCharacters(CharData data, NetworkInstanceId ownerId)
     {
         CharacterManager.CharacterTypes ctype = data.characterType;
         int rank = data.rank;
@@ -343,7 +343,7 @@ public class Squad : NGNetworkBehaviour
             }
             else
             {
-                var owner = NetworkServer.FindLocalObject(conn);
+                var owner = NetworkServer.FindLocalObject(ownerId);
                 if (owner)
                 {
                     NetworkServer.SpawnWithClientAuthority(go, owner);
@@ -425,8 +425,7 @@ public class Squad : NGNetworkBehaviour
         data.rank = unit.Rank;
         data.level = unit.Level;
 
-        var squadConn = netId;
-        CmdSpawnSquadAt(data, position, waypoint, squadConn);
+        CmdSpawnSquadAt(data, position, waypoint, netId);
     }
     public static CharacterManager.CharacterTypes IntToCharacterType(int type)
     {
