@@ -116,9 +116,9 @@ public class SquadMovement : NGNetworkBehaviour {
         Plane dragPlane = new Plane(Vector3.up, Vector3.zero);
         Ray dragRay = Camera.main.ScreenPointToRay(pos);
 
-        float d;
-        if (dragPlane.Raycast(dragRay, out d)) {
-            dragEnd = dragRay.GetPoint(d);
+        float rayDistance;
+        if (dragPlane.Raycast(dragRay, out rayDistance)) {
+            dragEnd = dragRay.GetPoint(rayDistance);
             // A tap within 4 units of a living squad on the player's team selects it instead of
             // setting a target.
             if (ToolKit.Distance2D(transform.position, dragEnd) < 4 && squad.team == Squad.playerInstance.team && squad.isAlive) {
@@ -263,12 +263,12 @@ public class SquadMovement : NGNetworkBehaviour {
         // Drops every point already within the agent radius, so several close points are used up
         // in one call and the trail is rebuilt once.
         while (dragCoordinates.Count > 0) {
-            Vector3 r = dragCoordinates[0];
-            if (GetCharacterDistanceToPoint(r) > agentRadius ) {
+            Vector3 waypoint = dragCoordinates[0];
+            if (GetCharacterDistanceToPoint(waypoint) > agentRadius ) {
                 if (movedToNextDrag) {
                     RebuildTrail();
                 }
-                return r;
+                return waypoint;
             }
             dragCoordinates.RemoveAt(0);
             movedToNextDrag = true;
@@ -334,28 +334,28 @@ public class SquadMovement : NGNetworkBehaviour {
             float accelerationSpeed = squad.characters[0].CharacterStat.AccelerationSpeed;
             // Smooth time is the inverse of the acceleration stat, so a stat of 2 reaches speed in
             // roughly 0.5 s; a stat of zero gives infinity.
-            float modifier = (1f / accelerationSpeed);
+            float accelerationTime = (1f / accelerationSpeed);
 
             float decelerationSpeed = squad.characters[0].CharacterStat.DecelerationSpeed;
-            float deceleration = (1f / decelerationSpeed);
+            float decelerationTime = (1f / decelerationSpeed);
 
             float maxSpeed = squad.characters[0].CharacterStat.MovementSpeed;
-            float desiredVelocity = maxSpeed;
+            float speedCap = maxSpeed;
 
             if (squad.shootAI != null && squad.shootAI.canShootTarget) {
                 maxSpeed = squad.characters[0].CharacterStat.MovementSpeedWhileShooting;
-                desiredVelocity = Mathf.Max(desiredVelocity , maxSpeed);
+                speedCap = Mathf.Max(speedCap , maxSpeed);
             }
 
             //Acceleration and deceleration
-            float smoothTime = modifier;
+            float smoothTime = accelerationTime;
             // When the allowed speed drops below the current speed, the deceleration time is used
             // and the speed cap is lifted so slowing is not limited.
             if (maxSpeed < wantedVelocity) {
-                smoothTime = deceleration;
-                desiredVelocity = float.MaxValue;
+                smoothTime = decelerationTime;
+                speedCap = float.MaxValue;
             }
-            wantedVelocity = Mathf.SmoothDamp(wantedVelocity, maxSpeed, ref _currentVelocity, smoothTime, desiredVelocity, Time.deltaTime);
+            wantedVelocity = Mathf.SmoothDamp(wantedVelocity, maxSpeed, ref _currentVelocity, smoothTime, speedCap, Time.deltaTime);
         } else {
             wantedVelocity = Loader.instance.maxSpeed;
         }
