@@ -43,9 +43,7 @@ public class BotConfig
 
 	public BotData GetDefaultBotData()
 	{
-		BotData bot = GetBotData("Default");
-
-		return bot;
+		return GetBotData("Default");
 	}
 }
 

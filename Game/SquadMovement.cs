@@ -252,8 +252,7 @@ public class SquadMovement : NGNetworkBehaviour {
     float GetDistanceToEnd() {
         if (dragCoordinates.Count == 0) return wantedDirection.magnitude;
         Vector3 lastPos = dragCoordinates[dragCoordinates.Count - 1];
-        float distanceToLastTarget = ToolKit.Distance2D(cachedTransform.position, lastPos);
-        return distanceToLastTarget;
+        return ToolKit.Distance2D(cachedTransform.position, lastPos);
     }
 
     Vector3 GetNextWaypoint() {
@@ -291,15 +290,13 @@ public class SquadMovement : NGNetworkBehaviour {
             // The point is moved to the collider's center height so the bounds test checks only
             // horizontal overlap.
             point.y = b.center.y;
-            var contains = col.bounds.Contains(point);
-            if (contains) {
+            if (col.bounds.Contains(point)) {
                 return 0;
             } else {
                 closest = col.ClosestPointOnBounds(point);
             }
         }
-        float distance = ToolKit.Distance2D(closest, point);
-        return distance;
+        return ToolKit.Distance2D(closest, point);
     }
 
     internal void MoveToWantedPosition() {
