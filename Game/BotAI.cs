@@ -110,10 +110,10 @@ public class BotAI : NGNetworkBehaviour
 
 		if(MatchManager.m_CampaignBattleData!=null)
 		{
-			BotData aData = ConfigData.GetBotConfig().GetBotData(MatchManager.m_CampaignBattleData.EnemyBot);
+			BotData campaignData = ConfigData.GetBotConfig().GetBotData(MatchManager.m_CampaignBattleData.EnemyBot);
 			// The campaign bot is used only when it has a BotId, otherwise the default data stays.
-			if(!string.IsNullOrEmpty( aData.BotId) )
-				data = aData;
+			if(!string.IsNullOrEmpty( campaignData.BotId) )
+				data = campaignData;
 		}
 	}
 
@@ -277,12 +277,12 @@ public class BotAI : NGNetworkBehaviour
 				totalWeight+=weight;
 			}
 
-			BotData.Unit tmpUnit = data.Units[selectedUnitIndex];
-			if(tmpUnit!=null)
+			BotData.Unit selectedUnit = data.Units[selectedUnitIndex];
+			if(selectedUnit!=null)
 			{
-				type = tmpUnit.type;
-				rank = tmpUnit.rank;
-				level = tmpUnit.level;
+				type = selectedUnit.type;
+				rank = selectedUnit.rank;
+				level = selectedUnit.level;
 
 				// In Ranked, make sure he's not too far from us
 				if(NGNetworkManager.instance._matchType==MatchType.RankedMatch)

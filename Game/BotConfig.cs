@@ -17,9 +17,9 @@ public class BotConfig
 		
 		for(int i = 0; i < j.list.Count; i++)
 		{
-			BotData chest = new BotData(j.list[i]);
+			BotData botData = new BotData(j.list[i]);
 			// Dictionary.Add throws on a duplicate bot_id.
-			_config.Add(chest.BotId , chest);
+			_config.Add(botData.BotId , botData);
 		}
 	}
 	
