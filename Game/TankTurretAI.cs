@@ -99,8 +99,8 @@ public class TankTurretAI : NGNetworkBehaviour
                 // The step is velocity times deltaTime in degrees, and never passes the remaining
                 // angle.
                 float maxStep = Time.deltaTime * _currentRotationVelocity;
-                float angleStep = currentRotation + Mathf.Clamp(Mathf.DeltaAngle(currentRotation, wantedTurretRotation), -maxStep, maxStep);
-                turretBone.localRotation = Quaternion.Euler(0f, 0f, angleStep);
+                float newRotation = currentRotation + Mathf.Clamp(Mathf.DeltaAngle(currentRotation, wantedTurretRotation), -maxStep, maxStep);
+                turretBone.localRotation = Quaternion.Euler(0f, 0f, newRotation);
             }
         }
     }
