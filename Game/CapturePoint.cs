@@ -22,12 +22,12 @@ public class CapturePoint : NGNetworkBehaviour {
 		}
 		public float amountCaptured {
 			get {
-				float t = 0f;
+				float total = 0f;
 				for(int i = 0; i < captureAmount.Count; i++) {
 					var ca = captureAmount[i];
-					t += ca.Second;
+					total += ca.Second;
 				}
-				return t;
+				return total;
 			}
 		}
 	}
@@ -279,7 +279,7 @@ public class CapturePoint : NGNetworkBehaviour {
 		} else {
 			return;
 		}
-		var strr = sb.ToString ();
+		var label = sb.ToString ();
 		// scaling 
 		var origWidth = 375f;
 		var origHeight = 667f;
@@ -289,7 +289,7 @@ public class CapturePoint : NGNetworkBehaviour {
 		var scl = new Vector3(rx, ry, 1);
 		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, scl);
 
-		Vector2 size = GUI.skin.label.CalcSize(new GUIContent(strr));
+		Vector2 size = GUI.skin.label.CalcSize(new GUIContent(label));
 		var w = size.x + 10f;
 		var h = size.y;
 		Vector2 pos = Camera.main.WorldToScreenPoint(cachedTransform.position);
@@ -298,7 +298,7 @@ public class CapturePoint : NGNetworkBehaviour {
 		Rect r = new Rect( pos.x / rx - size.x * 0.5f, origHeight - pos.y/ry, w, h);
 		GUI.Box( r, GUIContent.none );
 		r.x += 5;
-		GUI.Label( r, strr );
+		GUI.Label( r, label );
 	}
 	
 	public enum PointType

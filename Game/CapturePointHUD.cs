@@ -59,9 +59,9 @@ public class CapturePointHUD : MonoBehaviour {
 		
 		// Only flag points get the top star tinted; it is looked up by name across the scene.
 		if (m_Point && m_Point.type == CapturePoint.PointType.Flag) {
-			GameObject OBJ = GameObject.Find("TopStarSprite");
-			if (OBJ != null)
-				m_TopStarSprite = OBJ.GetComponent<UISprite>();
+			GameObject topStar = GameObject.Find("TopStarSprite");
+			if (topStar != null)
+				m_TopStarSprite = topStar.GetComponent<UISprite>();
 		}
 		
 		

@@ -185,7 +185,7 @@ public class Character : NGNetworkBehaviour
         if (!squad || !isAlive || m_Parachute)
             return;
 
-        Transform t = squad.cachedTransform;
+        Transform squadTransform = squad.cachedTransform;
         // The lead turns its standing squad toward the nearest enemy in range, so one beside or
         // behind comes into the field of view (off while a turret or moving fire aims instead).
         SquadShootAI ai = squad.shootAI;
@@ -194,10 +194,10 @@ public class Character : NGNetworkBehaviour
             Vector3 dir = ai.closestTarget.transform.position - cachedTransform.position;
             dir.y = 0f;
             if (dir.sqrMagnitude > 0.0001f)
-                t.rotation = Quaternion.RotateTowards(t.rotation, Quaternion.LookRotation(dir), CharacterStat.RotationSpeed * Time.deltaTime);
+                squadTransform.rotation = Quaternion.RotateTowards(squadTransform.rotation, Quaternion.LookRotation(dir), CharacterStat.RotationSpeed * Time.deltaTime);
         }
-        realPosition = t.TransformPoint(squad.characterSlots[squadSlot]);
-        realRotation = t.rotation;
+        realPosition = squadTransform.TransformPoint(squad.characterSlots[squadSlot]);
+        realRotation = squadTransform.rotation;
         if (navAgent)
             navAgent.SetDestination(realPosition);
         else

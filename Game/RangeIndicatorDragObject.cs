@@ -14,12 +14,12 @@ public class RangeIndicatorDragObject : MonoBehaviour
         CharacterSelectionButton template = source.GetComponent<CharacterSelectionButton>();
         if (!template) return;
 
-        CharacterSelectionButton obj = GetComponent<CharacterSelectionButton>();
-        if (!obj) return;
+        CharacterSelectionButton clone = GetComponent<CharacterSelectionButton>();
+        if (!clone) return;
 
-        rangeObj = GUIManager.instance.AddRangeIndicator(obj._widget, Vector3.zero);
+        rangeObj = GUIManager.instance.AddRangeIndicator(clone._widget, Vector3.zero);
 
-        if (obj && template._unit && rangeObj)
+        if (clone && template._unit && rangeObj)
         {
             CharacterModule.CharacterStat charStat = CharacterModule.CharacterManager.GetCharacterStats(
                 template._unit.Type, template._unit.Rank, template._unit.Level);

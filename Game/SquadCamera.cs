@@ -89,23 +89,23 @@ public class SquadCamera : NGBehaviour {
         float wantedDistance = distance;
 
         float deltaTime = Time.deltaTime;
-        Dampening d;
+        Dampening dampening;
         // The shooting profile has the lowest rotation dampening, so the view turns more slowly
         // and stays steadier while a target can be shot.
         if (shootAI && shootAI.canShootTarget) {
-            d = shootDampening;
+            dampening = shootDampening;
         } else if (movement && movement.wantedVelocity > 0f) {
-            d = moveDampening;
+            dampening = moveDampening;
         } else {
-            d = idleDampening;
+            dampening = idleDampening;
         }
         if (smoothing) {
             // The factor is deltaTime times dampening, so at 60 fps with dampening 5 each frame
             // covers about 8% of the remaining gap; above 1 it snaps.
-            wantedRotation = Mathf.LerpAngle(_currentRotation, wantedRotation, deltaTime * d.rotationDampening);
-            wantedTilt = Mathf.LerpAngle(_currentTilt, wantedTilt, deltaTime * d.tiltDampening);
-            wantedDistance = Mathf.Lerp(_currentDistance, wantedDistance, deltaTime * d.distanceDampening);
-            wantedPosition = Vector3.Lerp(_currentPosition, wantedPosition, deltaTime * d.moveDampening);
+            wantedRotation = Mathf.LerpAngle(_currentRotation, wantedRotation, deltaTime * dampening.rotationDampening);
+            wantedTilt = Mathf.LerpAngle(_currentTilt, wantedTilt, deltaTime * dampening.tiltDampening);
+            wantedDistance = Mathf.Lerp(_currentDistance, wantedDistance, deltaTime * dampening.distanceDampening);
+            wantedPosition = Vector3.Lerp(_currentPosition, wantedPosition, deltaTime * dampening.moveDampening);
         }
 
         // The offset is built from the smoothed pivot rather than the raw target, so the camera
