@@ -28,7 +28,7 @@ public class PageBullets : MonoBehaviour
 		// count are hidden below.
 		for (int i = bullets.Count; i < count; i++)
 		{
-			var go = (GameObject)Instantiate(bulletPrefab);
+			var go = Instantiate(bulletPrefab);
 			// Names by index keep the grid's ordering in page order.
 			go.name = i.ToString();
 			var trans = go.transform;

@@ -524,12 +524,12 @@ public class UnitInfoUpgrade : MonoBehaviour
         _fromHealth = Mathf.FloorToInt(_currentStat.MaxHealth);
         _fromMovementSpeed = _currentStat.MovementSpeed;
         _fromAttackRange = _weaponStat.range;
-        _fromDamage = _weaponStat.damage * (float)_weaponStat.burst_amount;
+        _fromDamage = _weaponStat.damage * _weaponStat.burst_amount;
 
         _toHealth = Mathf.FloorToInt(_upgradeStat.MaxHealth);
         _toMovementSpeed = _upgradeStat.MovementSpeed;
         _toAttackRange = _upgradeWeaponStat.range;
-        _toDamage = _upgradeWeaponStat.damage * (float)_upgradeWeaponStat.burst_amount;
+        _toDamage = _upgradeWeaponStat.damage * _upgradeWeaponStat.burst_amount;
 
         // The shown values jump to the targets for the 1 s pause; the tween then starts again from
         // the old values.
@@ -734,7 +734,7 @@ public class UnitInfoUpgrade : MonoBehaviour
 
         if (upgradeDamage != null)
         {
-            diff = Mathf.FloorToInt((_upgradeWeaponStat.damage * (float)_upgradeWeaponStat.burst_amount) - _currentDamage);
+            diff = Mathf.FloorToInt((_upgradeWeaponStat.damage * _upgradeWeaponStat.burst_amount) - _currentDamage);
             upgradeDamage.text = diff == 0 ? string.Empty : diff.ToString();
         }
 

@@ -407,12 +407,12 @@ public class UnitUpgradePanel : UnitScroller
 
     private int GetLevelXP(int xp)
     {
-        return xp - (int)previousRequiredXP - (stat.RequiredXP - previousRankTotalXP);
+        return xp - previousRequiredXP - (stat.RequiredXP - previousRankTotalXP);
     }
 
     private int GetStatLevelXP(int xp)
     {
-        return xp - previousRankTotalXP - (int)previousRequiredXP;
+        return xp - previousRankTotalXP - previousRequiredXP;
     }
     private void RefreshChangingInfo()
     {
