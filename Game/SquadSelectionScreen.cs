@@ -90,12 +90,12 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		Init();
 	}
 
-	void RefreshCard(string card)
+	void RefreshCard(string unitID)
 	{
 	
 		// The event is static, so it can still reach a destroyed screen. Unity's null check
 		// catches that case.
-		if (this == null || string.IsNullOrEmpty(card)) {
+		if (this == null || string.IsNullOrEmpty(unitID)) {
 			return;
 		}
 		
@@ -106,12 +106,12 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		for (int i = 0, length = UnitDragItem.allInstances.Count; i < length; ++i)
 		{
 			UnitDragItem card_info = UnitDragItem.allInstances[i];
-			if (card_info == null || card_info.unitID != card) {
+			if (card_info == null || card_info.unitID != unitID) {
 				continue;
 			}
 
 			// Only the first card with this ID is refreshed.
-			card_info.Init(card);
+			card_info.Init(unitID);
 			break;
 		}
 	}
@@ -514,13 +514,13 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		for(int i = PlayerUnitsManager._playerunits.Count - 1; i >= 0; i--) {
 			if(PlayerUnitsManager._playerunits[i] == null || PlayerUnitsManager._playerunits[i].BattleDeckPosition == -1) { continue; }
 			int selectedIndex = PlayerUnitsManager._playerunits[i].BattleDeckPosition;
-			SelectionSlot s = SelectionSlots.instance.GetSlotAt(selectedIndex);
-			if (s == null) {
+			SelectionSlot slot = SelectionSlots.instance.GetSlotAt(selectedIndex);
+			if (slot == null) {
 				PlayerUnitsManager.UpdateBattleDeck(null, PlayerUnitsManager._playerunits[i], selectedIndex);
 				continue;
 			}
 			
-			if (!string.IsNullOrEmpty(s.unitID)) {
+			if (!string.IsNullOrEmpty(slot.unitID)) {
 				PlayerUnitsManager.UpdateBattleDeck(null, PlayerUnitsManager._playerunits[i], selectedIndex);
 				continue;
 			}
@@ -529,16 +529,16 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 
 			Transform t = go.transform;
 
-			t.parent = s.reparentTarget ? s.reparentTarget : s.transform;
+			t.parent = slot.reparentTarget ? slot.reparentTarget : slot.transform;
 
 			t.ResetLocal();
 
 			go.name = "9999";
 
-			if (string.IsNullOrEmpty(s.unitID))
+			if (string.IsNullOrEmpty(slot.unitID))
 			{
 				// Init is set so that loading does not write the deck again.
-				s.SetSlot(PlayerUnitsManager._playerunits[i].Id, true);
+				slot.SetSlot(PlayerUnitsManager._playerunits[i].Id, true);
 			}
 
 			UnitDragItem card_info = go.GetComponent<UnitDragItem>();
@@ -546,7 +546,7 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 			{
 				card_info.Init(PlayerUnitsManager._playerunits[i].Id);
 				card_info.interactable = true;
-				card_info.cardSlot = s;
+				card_info.cardSlot = slot;
 				card_info.originalParent = parent;
 				card_info.onParentChanged = ItemParentChanged;
 				card_info.FixDepth();

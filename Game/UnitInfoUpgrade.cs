@@ -371,9 +371,9 @@ public class UnitInfoUpgrade : MonoBehaviour
     /// <summary>
     /// Called for every updated unit; only the unit shown here is handled.
     /// </summary>
-    void OnUnitUpdated(string card)
+    void OnUnitUpdated(string unitID)
     {
-        if (this == null || _playerUnit == null || _playerUnit.Id != card)
+        if (this == null || _playerUnit == null || _playerUnit.Id != unitID)
         {
             return;
         }
@@ -393,7 +393,7 @@ public class UnitInfoUpgrade : MonoBehaviour
             NGUITools.SetActive(continueButtonContainer, true);
         }
 
-        PlayerUnitsModule.PlayerUnit currentUnit = PlayerUnitsModule.PlayerUnitsManager.GetPlayerUnit(card);
+        PlayerUnitsModule.PlayerUnit currentUnit = PlayerUnitsModule.PlayerUnitsManager.GetPlayerUnit(unitID);
         // _playerUnit is still the pre-upgrade unit, so the animation runs from the old values to
         // the freshly fetched ones.
         this.StartUpgrading(_playerUnit, currentUnit);
