@@ -281,24 +281,24 @@ public class UnitDragItem : UIDragDropItem
             // The surface may be a child of the container, so the search walks up through its
             // parents.
             UIDragDropContainer container = surface ? NGUITools.FindInParents<UIDragDropContainer>(surface) : null;
-            SelectionSlot _slot = container as SelectionSlot;
+            SelectionSlot slot = container as SelectionSlot;
 
             if (container)
             {
-                if (_slot)
+                if (slot)
                 {
                     // An occupied slot first sends its current card back to the list and empties
                     // itself, so each slot holds at most one unit.
-                    if (!string.IsNullOrEmpty(_slot.unitID))
+                    if (!string.IsNullOrEmpty(slot.unitID))
                     {
-                        UnitDragItem item = _slot.GetComponentInChildren<UnitDragItem>();
+                        UnitDragItem item = slot.GetComponentInChildren<UnitDragItem>();
                         if (item)
                         {
                             item.ResetParent();
                         }
-                        _slot.RemoveFromSlot();
+                        slot.RemoveFromSlot();
                     }
-                    _slot.SetSlot(_playerUnit.Id, false);
+                    slot.SetSlot(_playerUnit.Id, false);
                 }
                 else if(SelectionSlots.instance)
                 {
@@ -308,7 +308,7 @@ public class UnitDragItem : UIDragDropItem
                 }
 
                 cachedTransform.parent = container.reparentTarget != null ? container.reparentTarget : container.transform;
-                if (_slot)
+                if (slot)
                 {
                     // Cards in a slot snap to the slot's centre. In other containers the grid or
                     // table repositions them.
@@ -363,7 +363,7 @@ public class UnitDragItem : UIDragDropItem
 
             // Null when the drop was not on a slot. EnableDrag and OnPress later use this value as
             // the drop target.
-            this.cardSlot = _slot;
+            this.cardSlot = slot;
         }
         else
         {
@@ -441,12 +441,12 @@ public class UnitDragItem : UIDragDropItem
         {
             if (mParent == null) mParent = mTrans ? mTrans.parent : null;
 
-            UIWidget myPanel = NGUITools.FindInParents<UIWidget>(mParent);
+            UIWidget parentWidget = NGUITools.FindInParents<UIWidget>(mParent);
             int targetDepth = 0;
 
-            if (myPanel)
+            if (parentWidget)
             {
-                targetDepth = myPanel.depth;
+                targetDepth = parentWidget.depth;
 
                 if (widget.depth < targetDepth)
                 {
