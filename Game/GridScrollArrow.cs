@@ -14,7 +14,7 @@ public class GridScrollArrow : MonoBehaviour
     /// Filled once on the first move with the children active at that time; children shown or
     /// hidden later are not picked up.
     /// </summary>
-    private List<Transform> list = new List<Transform>();
+    private List<Transform> activeChildren = new List<Transform>();
     
 	public enum Direction
 	{
@@ -34,11 +34,11 @@ public class GridScrollArrow : MonoBehaviour
             // the bounds check below then means nothing moves.
             int prevIndex = m_GridScript.GetChildList().Count - 1;
 
-            if (center || list.Count == 0)
+            if (center || activeChildren.Count == 0)
             {    
                 var pos = 0;
 
-                if (list.Count == 0)
+                if (activeChildren.Count == 0)
                 {
                     var children = m_GridScript.GetChildList();
                     for (int i = 0; i < children.Count; i++)
@@ -46,18 +46,18 @@ public class GridScrollArrow : MonoBehaviour
                         var child = children[i];
                         if (!child.gameObject.activeInHierarchy)
                             continue;
-                        list.Add(child);
+                        activeChildren.Add(child);
                     }
                 }
                 
-                foreach (var child in list)
+                foreach (var child in activeChildren)
                 {
                     if (child == center)
                     {
                          nextIndex = pos + 1;
-                        if (nextIndex >= list.Count) nextIndex = 0;
+                        if (nextIndex >= activeChildren.Count) nextIndex = 0;
                          prevIndex = pos - 1;
-                        if (prevIndex < 0) prevIndex = list.Count - 1;
+                        if (prevIndex < 0) prevIndex = activeChildren.Count - 1;
                         break;
                     }
                     pos++;
@@ -68,12 +68,12 @@ public class GridScrollArrow : MonoBehaviour
             Transform move = null;
             if (m_Direction == Direction.NEXT)
             {
-                if (list.Count > nextIndex)
-                    move = list[nextIndex];
+                if (activeChildren.Count > nextIndex)
+                    move = activeChildren[nextIndex];
             }
-            else if (prevIndex >= 0 && prevIndex < list.Count)
+            else if (prevIndex >= 0 && prevIndex < activeChildren.Count)
             {
-                move = list[prevIndex];
+                move = activeChildren[prevIndex];
             }
 
             if (move)

@@ -190,29 +190,29 @@ public class UnitScroller : MonoBehaviour, ISelectPageTarget
 
             if (_scrollItemPrefab != null && _scrollGrid != null)
             {
-                GameObject newUnitImage = GameObject.Instantiate(_scrollItemPrefab);
-                if (newUnitImage != null)
+                GameObject newUnitItem = GameObject.Instantiate(_scrollItemPrefab);
+                if (newUnitItem != null)
                 {
                     index++;
-                    if (newUnitImage.transform != null)
+                    if (newUnitItem.transform != null)
                     {
                         // Without a tab prefab, items go straight into the scroll grid.
                         if (tabObject != null)
                         {
-                            newUnitImage.transform.parent = tabObject.transform;
+                            newUnitItem.transform.parent = tabObject.transform;
                         }
                         else if (_scrollGrid != null)
                         {
-                            newUnitImage.transform.parent = _scrollGrid.transform;
+                            newUnitItem.transform.parent = _scrollGrid.transform;
                         }
 
-                        newUnitImage.transform.localPosition = Vector3.zero;
-                        newUnitImage.transform.localScale = Vector3.one;
+                        newUnitItem.transform.localPosition = Vector3.zero;
+                        newUnitItem.transform.localScale = Vector3.one;
 
-                        newUnitImage.name = index.ToString("0000");
+                        newUnitItem.name = index.ToString("0000");
                     }
 
-                    UnitDragItem dragItem = newUnitImage.GetComponent<UnitDragItem>();
+                    UnitDragItem dragItem = newUnitItem.GetComponent<UnitDragItem>();
                     if (dragItem)
                     {
                         dragItem.Init(PlayerUnitsModule.PlayerUnitsManager._playerunits[i].Id);

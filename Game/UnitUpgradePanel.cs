@@ -637,12 +637,12 @@ public class UnitUpgradePanel : UnitScroller
             data.AddField("rank", mergeRank);
 
             // Built locally to animate the preview result before the server data arrives.
-            PlayerUnit temp = new PlayerUnit(data);
+            PlayerUnit upgradeUnit = new PlayerUnit(data);
 
             UnitInfoUpgrade panel = GUIManager.instance.unitInfoUpgradePanel.GetComponent<UnitInfoUpgrade>();
-            if (panel != null && temp != null)
+            if (panel != null && upgradeUnit != null)
             {
-                panel.StartUpgrading(oldPlayer, temp);
+                panel.StartUpgrading(oldPlayer, upgradeUnit);
             }
         }
 
