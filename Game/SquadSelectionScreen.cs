@@ -338,10 +338,8 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		
 		int itemCount = 0;
 
-		for (int addIndex = 0, length = addedUnits.Count; addIndex < length; addIndex++)
+		for (int index = 0, length = addedUnits.Count; index < length; index++)
 		{
-			int index = addIndex;
-			
 			string ID = addedUnits[index];
 			
 			var card = PlayerUnitsManager.GetPlayerUnit(ID);
@@ -673,8 +671,6 @@ public class SquadSelectionScreen : MonoBehaviour, ISelectPageTarget
 		// 4 columns.
 		int local = itemIndex - pageIndex * maxPerPage;
 
-		int columnIndex = Mathf.FloorToInt(local % columns);
-
-		return columnIndex;
+		return Mathf.FloorToInt(local % columns);
 	}
 }
