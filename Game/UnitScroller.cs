@@ -161,7 +161,7 @@ public class UnitScroller : MonoBehaviour, ISelectPageTarget
                     tabObject = Instantiate(_tabGridPrefab);
                     if (tabObject != null)
                     {
-                        _gridChildren.Add(tabObject.gameObject);
+                        _gridChildren.Add(tabObject);
 
                         if (_scrollGrid != null)
                         {
