@@ -407,12 +407,12 @@ public class UnitUpgradePanel : UnitScroller
 
     private int GetLevelXP(int xp)
     {
-        return xp - (int)previousRequiredXP - (stat.RequiredXP - previousRankTotalXP);
+        return xp - previousRequiredXP - (stat.RequiredXP - previousRankTotalXP);
     }
 
     private int GetStatLevelXP(int xp)
     {
-        return xp - previousRankTotalXP - (int)previousRequiredXP;
+        return xp - previousRankTotalXP - previousRequiredXP;
     }
     private void RefreshChangingInfo()
     {
@@ -637,12 +637,12 @@ public class UnitUpgradePanel : UnitScroller
             data.AddField("rank", mergeRank);
 
             // Built locally to animate the preview result before the server data arrives.
-            PlayerUnit temp = new PlayerUnit(data);
+            PlayerUnit upgradeUnit = new PlayerUnit(data);
 
             UnitInfoUpgrade panel = GUIManager.instance.unitInfoUpgradePanel.GetComponent<UnitInfoUpgrade>();
-            if (panel != null && temp != null)
+            if (panel != null && upgradeUnit != null)
             {
-                panel.StartUpgrading(oldPlayer, temp);
+                panel.StartUpgrading(oldPlayer, upgradeUnit);
             }
         }
 
