@@ -100,7 +100,7 @@ public class Drawing
         GUI.color = color;
         Matrix4x4 savedMatrix = GUI.matrix;
         // Angle in degrees from A to B. Example: A(0,0), B(10,10) gives 45.
-        float angle = Mathf.Atan2(pointB.y - pointA.y, pointB.x - pointA.x) * 180f / 3.1415927f;
+        float angle = Mathf.Atan2(pointB.y - pointA.y, pointB.x - pointA.x) * 180f / Mathf.PI;
         float magnitude = (pointA - pointB).magnitude;
         GUIUtility.RotateAroundPivot(angle, pointA);
         GUI.DrawTexture(new Rect(pointA.x, pointA.y, magnitude, width), LineTex);
