@@ -103,11 +103,11 @@ public class TutorialHLArrow : MonoBehaviour
         if (toHighlight != null)
         {
             Vector3 target;
-            UIWidget widget = toHighlight.GetComponent<UIWidget>();
+            UIWidget targetWidget = toHighlight.GetComponent<UIWidget>();
             if (isTargetGUIElement)
             {
-                if(widget)
-                    target = widget.worldCenter;
+                if(targetWidget)
+                    target = targetWidget.worldCenter;
                 else
                     target = toHighlight.transform.position;
             }
@@ -122,11 +122,11 @@ public class TutorialHLArrow : MonoBehaviour
             if (fromHighlight != null)
             {
                 Vector3 source;
-                UIWidget widget1 = fromHighlight.GetComponent<UIWidget>();
+                UIWidget sourceWidget = fromHighlight.GetComponent<UIWidget>();
                 if (isSourceGUIElement)
                 {
-                    if(widget1)
-                        source = widget1.worldCenter;
+                    if(sourceWidget)
+                        source = sourceWidget.worldCenter;
                     else
                         source = fromHighlight.transform.position;
                 }
@@ -259,11 +259,11 @@ public class TutorialHLArrow : MonoBehaviour
             //inverting sprite
             if (PointerObject)
             {
-                float newWidthHeightCoef = transform.rotation.eulerAngles.z;
+                float rotationZ = transform.rotation.eulerAngles.z;
                 Vector3 plusOrMinus = PointerObject.cachedTransform.localScale;
 
                 // The texture is mirrored once the rotation passes 180 degrees.
-                if (newWidthHeightCoef >= 180f)
+                if (rotationZ >= 180f)
                 {
                     plusOrMinus.x = 1;
                 }
