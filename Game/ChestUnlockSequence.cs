@@ -406,12 +406,12 @@ public class ChestUnlockSequence : MonoBehaviour
                 return;
             }
 
-            CharacterModule.CharacterManager.CharacterTypes chestType = json.GetEnum<CharacterModule.CharacterManager.CharacterTypes>("unit", CharacterModule.CharacterManager.CharacterTypes.NONE);
+            CharacterModule.CharacterManager.CharacterTypes unitType = json.GetEnum<CharacterModule.CharacterManager.CharacterTypes>("unit", CharacterModule.CharacterManager.CharacterTypes.NONE);
             int unitRank = json.GetInt("rank", 1);
             int unitLevel = 1;
 
-            if (CharacterModule.CharacterManager.CharacterTypes.NONE != chestType && m_UnitInfoPanel != null)
-				m_UnitInfoPanel.InitStats (chestType, unitLevel, unitRank);
+            if (CharacterModule.CharacterManager.CharacterTypes.NONE != unitType && m_UnitInfoPanel != null)
+				m_UnitInfoPanel.InitStats (unitType, unitLevel, unitRank);
 
             if (m_CollectUnitNameLabel)
 					m_CollectUnitNameLabel.text = json.GetString("unit", string.Empty);
@@ -446,7 +446,7 @@ public class ChestUnlockSequence : MonoBehaviour
                      json.GetInt("golden_keys", 0));
                 IAPProductCurrency rewardUnit = new IAPProductCurrency
                     ("Unit", //id
-                     chestType.ToString(), //name
+                     unitType.ToString(), //name
                      1);//amount
 
                 AnalyticsEventSender.SendIAPEvent("Chest unlock", flowType, string.Empty, itemType, 
