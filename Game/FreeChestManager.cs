@@ -114,16 +114,16 @@ public class FreeChestManager : MonoBehaviour
 		}
 		
 		// init the chest manager
-		JSONObject rankedRequired = ConfigData.GetGameConfig().GetFreeChestData();
-		if (rankedRequired == null || !rankedRequired.isContainer) {
+		JSONObject freeChestData = ConfigData.GetGameConfig().GetFreeChestData();
+		if (freeChestData == null || !freeChestData.isContainer) {
 
 			yield break;
 		}
 			
 		// get the interval time
-		int chestInterval = rankedRequired.GetInt("duration", 2); // 2 hours as default
+		int chestInterval = freeChestData.GetInt("duration", 2); // 2 hours as default
 
-		string intervalType = rankedRequired.GetString("ts", "hours"); // hours is default
+		string intervalType = freeChestData.GetString("ts", "hours"); // hours is default
 		// Any "ts" other than "hours" or "minutes" reads the duration as days.
 		TimeSpan interval = new TimeSpan (chestInterval,0,0,0);
 		if (intervalType == "hours")
@@ -132,7 +132,7 @@ public class FreeChestManager : MonoBehaviour
 			interval = new TimeSpan(0,0,chestInterval,0);
 
 		// get the chest storage amount
-		int maxChests = rankedRequired.GetInt("chest", 0); //0 chests as default
+		int maxChests = freeChestData.GetInt("chest", 0); //0 chests as default
 
 		InitChestInterval(interval, maxChests);
 	}
