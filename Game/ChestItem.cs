@@ -44,16 +44,16 @@ public class ChestItem : MonoBehaviour {
 	/// FREE and NONE are always affordable; any currency not listed is never affordable.
 	/// </summary>
 	internal bool CanAfford () {
-		bool b = false;
+		bool canAfford = false;
 		switch(m_Currency) {
-		case InGameCurrency.FREE: b = true; break;
-		case InGameCurrency.GOLD: b = ProfileManager.m_PlayerGold >= m_Cost; break;
-		case InGameCurrency.GOLDEN_KEYS: b = ProfileManager.m_PlayerGoldenKeys >= m_Cost; break;
-		case InGameCurrency.SILVER_KEYS: b = ProfileManager.m_PlayerSilverKeys >= m_Cost; break;
-		case InGameCurrency.NONE: b = true; break;
-		default: b = false; break;
+		case InGameCurrency.FREE: canAfford = true; break;
+		case InGameCurrency.GOLD: canAfford = ProfileManager.m_PlayerGold >= m_Cost; break;
+		case InGameCurrency.GOLDEN_KEYS: canAfford = ProfileManager.m_PlayerGoldenKeys >= m_Cost; break;
+		case InGameCurrency.SILVER_KEYS: canAfford = ProfileManager.m_PlayerSilverKeys >= m_Cost; break;
+		case InGameCurrency.NONE: canAfford = true; break;
+		default: canAfford = false; break;
 		}
-		return b;
+		return canAfford;
 	}
 	
 }
