@@ -51,11 +51,11 @@ public class TutorialUI : MonoBehaviour
         if (_guiElements == null)
             return;
 
-        GameObject gameObject;
-        if (!_guiElements.TryGetValue(element, out gameObject))
+        GameObject elementObject;
+        if (!_guiElements.TryGetValue(element, out elementObject))
             return;
 
-        TweenScale tween = gameObject.GetComponent<TweenScale>();
+        TweenScale tween = elementObject.GetComponent<TweenScale>();
         if (tween != null)
         {
             tween.enabled = true;
@@ -68,11 +68,11 @@ public class TutorialUI : MonoBehaviour
         if (_guiElements == null)
             return;
 
-        GameObject gameObject;
-        if (!_guiElements.TryGetValue(element, out gameObject))
+        GameObject elementObject;
+        if (!_guiElements.TryGetValue(element, out elementObject))
             return;
 
-        TweenScale tween = gameObject.GetComponent<TweenScale>();
+        TweenScale tween = elementObject.GetComponent<TweenScale>();
         if (tween != null)
         {
             // Snaps the element back to the tween's start scale before disabling it, so it is not
@@ -87,9 +87,9 @@ public class TutorialUI : MonoBehaviour
         if (_guiElements == null)
             return;
 
-        GameObject gameObject;
-        if (_guiElements.TryGetValue(element, out gameObject))
-            NGUITools.SetActive(gameObject, true);
+        GameObject elementObject;
+        if (_guiElements.TryGetValue(element, out elementObject))
+            NGUITools.SetActive(elementObject, true);
     }
 
     public void HideElement(TutorialUIElement element)
@@ -97,9 +97,9 @@ public class TutorialUI : MonoBehaviour
         if (_guiElements == null)
             return;
 
-        GameObject gameObject;
-        if (_guiElements.TryGetValue(element, out gameObject))
-            NGUITools.SetActive(gameObject, false);
+        GameObject elementObject;
+        if (_guiElements.TryGetValue(element, out elementObject))
+            NGUITools.SetActive(elementObject, false);
     }
 
     public void ShowTopText(string text)
