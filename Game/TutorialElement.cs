@@ -158,11 +158,11 @@ public class TutorialElement : MonoBehaviour
             Tuple<TutorialElementDescriptor, TutorialElementDescriptor> highlights = TutorialManager.Instance.ShouldHighlight(ref descriptor);
             if (highlights != null)
             {
-                int extraClicks = highlights.First.requiredAmount <= 0 ? highlights.First.clickAmount : highlights.First.requiredAmount;
+                int requiredClicks = highlights.First.requiredAmount <= 0 ? highlights.First.clickAmount : highlights.First.requiredAmount;
                 TutorialElement relative = highlights.Second != null ? GetElement(highlights.Second) : null;
                 GameObject secondGO = (relative != null) ? relative.gameObject : null;
                 string extraSprite = (relative != null && relative.descriptor != null) ? relative.descriptor.extraSpriteName : string.Empty;
-                GUIManager.instance.AddTutorialHighlight(this.gameObject, secondGO, descriptor.DestroyOnDisable, descriptor.hlType, extraClicks, extraSprite);
+                GUIManager.instance.AddTutorialHighlight(this.gameObject, secondGO, descriptor.DestroyOnDisable, descriptor.hlType, requiredClicks, extraSprite);
             }
         }
     }
