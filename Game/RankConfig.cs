@@ -68,11 +68,11 @@ public class RankConfig
         var rank = 1;
         if (_config != null)
         {
-            foreach (var del in _config)
+            foreach (var entry in _config)
             {
-                if (del.Value.RequireXP <= xp)
+                if (entry.Value.RequireXP <= xp)
                 {
-                    rank = del.Key;
+                    rank = entry.Key;
                 }
                 else
                 {
