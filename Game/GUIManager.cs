@@ -193,7 +193,7 @@ public class GUIManager : MonoBehaviour
 
 		RemoveTutorialHighlight(target.GetInstanceID());
 
-		GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("GUI/TutorialHLArrow"));
+		GameObject go = Instantiate(Resources.Load<GameObject>("GUI/TutorialHLArrow"));
 		TutorialHLArrow arrow = go.GetComponent<TutorialHLArrow>();
 		arrow.DestroyOnDisable = destroyOnDisable;
 		arrow.hlType = type;
@@ -224,7 +224,7 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	public RangeIndicator AddRangeIndicator(UIWidget target, Vector3 offset)
 	{
-		GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("GUI/RangeIndicator"));
+		GameObject go = Instantiate(Resources.Load<GameObject>("GUI/RangeIndicator"));
 		go.transform.parent = transform;
 		go.transform.ResetLocal();
 
@@ -239,7 +239,7 @@ public class GUIManager : MonoBehaviour
 	/// </summary>
 	public MinimapDot AddMinimapDot(Character target)
 	{
-		GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>("GUI/MinimapDot"));
+		GameObject go = Instantiate(Resources.Load<GameObject>("GUI/MinimapDot"));
 		go.transform.parent = minimap;
 		go.transform.ResetLocal();
 
