@@ -58,7 +58,7 @@ public class TeamPointsLabel : MonoBehaviour
                     needInit = false;
                 }
                 pointsToReach = (m_Team != 0 ? MatchManager.instance.m_InitialTeam1Points : MatchManager.instance.m_InitialTeam0Points);
-                poang = (float)MatchManager.instance.GetTeamPoints(m_Team);
+                poang = MatchManager.instance.GetTeamPoints(m_Team);
                 if (m_Label)
                 {
                     m_Label.text = MatchManager.instance.GetTeamPoints(m_Team).ToString();
