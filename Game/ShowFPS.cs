@@ -27,13 +27,13 @@ public class ShowFPS : MonoBehaviour
         if (watch.ElapsedMilliseconds > 1000)
         {
             // Frames rendered over the real elapsed time. Example: 62 frames in 1.04 s gives 60.
-            float d = watch.ElapsedMilliseconds / 1000f;
-            float rf = Time.renderedFrameCount - lastUpdateFrame;
+            float elapsedSeconds = watch.ElapsedMilliseconds / 1000f;
+            float renderedFrames = Time.renderedFrameCount - lastUpdateFrame;
 
-            if (d > 0)
+            if (elapsedSeconds > 0)
             {
                 // Actual FPS count
-                currentFPS = Mathf.RoundToInt(rf / d);
+                currentFPS = Mathf.RoundToInt(renderedFrames / elapsedSeconds);
             }
             else
             {
