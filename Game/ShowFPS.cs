@@ -18,8 +18,8 @@ public class ShowFPS : MonoBehaviour
         // in these units.
         const float WIDTH = 562.5F;
         const float HEIGHT = 1000.5F;
-        float widthScale = (float)Screen.width / WIDTH;
-        float heightScale = (float)Screen.height / HEIGHT;
+        float widthScale = Screen.width / WIDTH;
+        float heightScale = Screen.height / HEIGHT;
         Vector3 scale = new Vector3(widthScale, heightScale, 1F);
         GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, scale);
 
