@@ -34,14 +34,13 @@ public class AnalyticsEventSender {
 	}
 
 	private static void SendLoadingEvent(string stepName, float startTime, float endTime, string loadingPoint) {
-		var sessionCount = ProfileManager.m_sessions;
 		var gameEvent =  new GameEvent("loading")
 			.AddParam("loadingStepName", stepName)
 			.AddParam("loadingStepStartTime", startTime)
 			.AddParam("loadingStepEndTime", endTime)
 			.AddParam("loadingPoint", loadingPoint)
 			.AddParam("totalTimeSinceStartup", (int)Time.realtimeSinceStartup)
-			.AddParam("sessionCount", sessionCount)
+			.AddParam("sessionCount", ProfileManager.m_sessions)
 			.AddParam("networkType", NetworkType());
 		DDNA.Instance.RecordEvent(gameEvent);
 	}
@@ -65,7 +64,6 @@ public class AnalyticsEventSender {
 	public static void SendBattleEndEvent(bool pvp, string battleId, int playerAmount, int botAmount, string battleResult, int battleDuration, string association, bool firstTime = false, string missionID = "") {
 		var eventName = "battleEnd";
 		if(!pvp) eventName = "matchEnd";
-		var sessionCount = ProfileManager.m_sessions;
 		var gameEvent = new GameEvent(eventName)
 			.AddParam("matchID", battleId)
 			.AddParam("playerAmount", playerAmount)
@@ -74,7 +72,7 @@ public class AnalyticsEventSender {
 			.AddParam("battleDuration", battleDuration)
 			.AddParam("association", association)
 			.AddParam("playerRank", ProfileManager.m_PlayerRank)
-			.AddParam("sessionCount", sessionCount);
+			.AddParam("sessionCount", ProfileManager.m_sessions);
 		// Only non-PvP matches carry firstTime and missionID, so the PvP event never has these
 		// fields.
 		if(!pvp) {
