@@ -48,16 +48,16 @@ public class BottomMenuItem : MonoBehaviour
 	/// Only one item stays selected: selecting this one deselects the previous holder of the static
 	/// slot.
 	/// </summary>
-	void SetSelected(bool b)
+	void SetSelected(bool selected)
 	{
-		if(b && m_SelectedItem != null && m_SelectedItem != this)
+		if(selected && m_SelectedItem != null && m_SelectedItem != this)
 		{
 			m_SelectedItem.SetSelected(false);
 		}
 		
-		m_Selected = b;
+		m_Selected = selected;
 			
-		if(b)
+		if(selected)
 		{
 			m_SelectedItem = this;
 		}
