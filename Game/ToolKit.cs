@@ -39,8 +39,7 @@ public static class ToolKit {
 		// Box-Muller transform: two uniform samples give one standard normal sample. u1 is kept
 		// above 0, where Log would return negative infinity and the result be infinite.
 		float randStdNormal = Mathf.Sqrt(-2.0f * Mathf.Log(u1)) * Mathf.Sin(2.0f * Mathf.PI * u2);
-		float rndNormal = mu + sigma * randStdNormal;
-		return rndNormal;
+		return mu + sigma * randStdNormal;
 	}
 
 	#endregion
@@ -391,8 +390,7 @@ public static class ToolKit {
 
 	public static string GetIdfa()
 	{
-		string idfa = "asdf";
-		return idfa;
+		return "asdf";
 	}
 
 	static public string GetTimeAsStringHoursMinutesOnly(System.TimeSpan timeLeft)
