@@ -221,18 +221,18 @@ public static class ToolKit {
 			image.width = Mathf.RoundToInt(image.width);
 			image.height = Mathf.RoundToInt(image.width / ratio);
 		} else if (scaling == ProportionScale.Automatic) {
-			float a = 1.0f;
+			float scale = 1.0f;
 
 			// Automatic fits the sprite inside the current widget box: e.g. a 200x100 widget and a
 			// 1:1 drawing scale by height, giving 100x100.
 			if (((float)image.width / image.height) > (width / height)) {
-				a = (float) image.height / height;
+				scale = (float) image.height / height;
 			} else {
-				a = (float) image.width / width;
+				scale = (float) image.width / width;
 			}
 
-			image.width = Mathf.RoundToInt(width * a);
-			image.height = Mathf.RoundToInt(height * a);
+			image.width = Mathf.RoundToInt(width * scale);
+			image.height = Mathf.RoundToInt(height * scale);
 		}
 	}
 
