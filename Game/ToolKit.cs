@@ -226,9 +226,9 @@ public static class ToolKit {
 			// Automatic fits the sprite inside the current widget box: e.g. a 200x100 widget and a
 			// 1:1 drawing scale by height, giving 100x100.
 			if (((float)image.width / image.height) > (width / height)) {
-				scale = (float) image.height / height;
+				scale = image.height / height;
 			} else {
-				scale = (float) image.width / width;
+				scale = image.width / width;
 			}
 
 			image.width = Mathf.RoundToInt(width * scale);
