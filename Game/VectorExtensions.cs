@@ -324,7 +324,7 @@ public static class StringBuilderExtension {
 	/// <summary>
 	/// Maps a digit 0..9 to its character, so numbers are appended without allocating a string.
 	/// </summary>
-	private static char[] charToInt = new char[] {
+	private static char[] intToChar = new char[] {
 		'0', '1', '2', '3', '4', '5', '6', '7', '8', '9'
 	};
 
@@ -357,7 +357,7 @@ public static class StringBuilderExtension {
         do {
             // Digits are written lowest first with the sign last, then reversed: -1234 with
             // separators becomes "4321,-" and then "-1,234".
-            sb.Append(charToInt[unumber % 10]);
+            sb.Append(intToChar[unumber % 10]);
             unumber /= 10;
             if (useThousandSeparator && unumber != 0 && ((c % 3) == 0)) {
                 sb.Append(',');
@@ -379,7 +379,7 @@ public static class StringBuilderExtension {
 
         int c = 1;
         do {
-            sb.Append(charToInt[unumber % 10]);
+            sb.Append(intToChar[unumber % 10]);
             unumber /= 10;
             if (useThousandSeparator && unumber != 0 && ((c % 3) == 0)) {
                 sb.Append(',');
