@@ -310,9 +310,9 @@ public static class VectorExtensions {
 		var children = transform.GetComponentsInChildren<Transform>();
 
 		for (int i = 0, j = children.Length; i < j; ++i) {
-			var sc = children[i];
-			if (sc.name == name) {
-				return sc;
+			var child = children[i];
+			if (child.name == name) {
+				return child;
 			}
 		}
 
