@@ -42,31 +42,31 @@ public class NaturalComparer : Comparer<string>, IDisposable
         if (x == y)
             return 0;
  
-        string[] x1, y1;
+        string[] xParts, yParts;
  
-        if (!table.TryGetValue(x, out x1))
+        if (!table.TryGetValue(x, out xParts))
         {
             // Spaces are removed before splitting, so "a 1" and "a1" order alike. The capture
             // group keeps the digit runs: "a10b" becomes "a", "10", "b".
-            x1 = re.Split(x.Replace(" ", string.Empty));
-            table.Add(x, x1);
+            xParts = re.Split(x.Replace(" ", string.Empty));
+            table.Add(x, xParts);
         }
-        if (!table.TryGetValue(y, out y1))
+        if (!table.TryGetValue(y, out yParts))
         {
-            y1 = re.Split(y.Replace(" ", string.Empty));
-            table.Add(y, y1);
+            yParts = re.Split(y.Replace(" ", string.Empty));
+            table.Add(y, yParts);
         }
  
-        for (int i = 0; i < x1.Length && i < y1.Length; i++)
+        for (int i = 0; i < xParts.Length && i < yParts.Length; i++)
         {
-            int partOrder = x1[i] != y1[i] ? PartCompare(x1[i], y1[i]) : 0;
+            int partOrder = xParts[i] != yParts[i] ? PartCompare(xParts[i], yParts[i]) : 0;
             if (partOrder != 0)
                 return partOrder;
         }
         // A string with more parts sorts first: as the shorter string, x gets 1 when y is longer.
-        if (y1.Length > x1.Length)
+        if (yParts.Length > xParts.Length)
             return 1;
-        else if (x1.Length > y1.Length)
+        else if (xParts.Length > yParts.Length)
             return -1;
         else
             return 0;
