@@ -39,8 +39,7 @@ public static class ToolKit {
 		// Box-Muller transform: two uniform samples give one standard normal sample. u1 is kept
 		// above 0, where Log would return negative infinity and the result be infinite.
 		float randStdNormal = Mathf.Sqrt(-2.0f * Mathf.Log(u1)) * Mathf.Sin(2.0f * Mathf.PI * u2);
-		float rndNormal = mu + sigma * randStdNormal;
-		return rndNormal;
+		return mu + sigma * randStdNormal;
 	}
 
 	#endregion
@@ -222,18 +221,18 @@ public static class ToolKit {
 			image.width = Mathf.RoundToInt(image.width);
 			image.height = Mathf.RoundToInt(image.width / ratio);
 		} else if (scaling == ProportionScale.Automatic) {
-			float a = 1.0f;
+			float scale = 1.0f;
 
 			// Automatic fits the sprite inside the current widget box: e.g. a 200x100 widget and a
 			// 1:1 drawing scale by height, giving 100x100.
 			if (((float)image.width / image.height) > (width / height)) {
-				a = (float) image.height / height;
+				scale = image.height / height;
 			} else {
-				a = (float) image.width / width;
+				scale = image.width / width;
 			}
 
-			image.width = Mathf.RoundToInt(width * a);
-			image.height = Mathf.RoundToInt(height * a);
+			image.width = Mathf.RoundToInt(width * scale);
+			image.height = Mathf.RoundToInt(height * scale);
 		}
 	}
 
@@ -391,8 +390,7 @@ public static class ToolKit {
 
 	public static string GetIdfa()
 	{
-		string idfa = "asdf";
-		return idfa;
+		return "asdf";
 	}
 
 	static public string GetTimeAsStringHoursMinutesOnly(System.TimeSpan timeLeft)
